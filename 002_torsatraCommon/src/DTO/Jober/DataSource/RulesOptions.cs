@@ -1,0 +1,13 @@
+namespace torsatra.Common.DTO.Jober.DataSource
+{
+    /// <summary>
+    /// NONE is last, so default(RulesOptions) is UPDATE, not NONE.
+    /// </summary>
+    public enum RulesOptions
+    {
+        UPDATE,
+        MOVE,
+        DELETE,
+        NONE
+    }
+}
