@@ -57,7 +57,9 @@ namespace torsatra.Common.DTO
     public enum GrouptType
     {
         Catalog = 0,
-        Software = 1
+        Software = 1,
+        SIGN_FINGERPRINT = 2,
+        CATALOG = 3
     }
 
 

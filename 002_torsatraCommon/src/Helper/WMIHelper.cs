@@ -1,4 +1,3 @@
-using torsatra.Common.Constants;
 using torsatra.Common.I18N;
 using torsatra.Common.Model;
 using torsatra.Common.Util;

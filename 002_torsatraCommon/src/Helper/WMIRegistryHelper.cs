@@ -1,4 +1,3 @@
-using torsatra.Common.Constants;
 using torsatra.Common.I18N;
 using torsatra.Common.Util;
 using System;

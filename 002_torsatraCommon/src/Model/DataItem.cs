@@ -8,6 +8,7 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using torsatra.Common.Util;
+using LitJson;
 
 namespace torsatra.Common.Model
 {

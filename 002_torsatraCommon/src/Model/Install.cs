@@ -32,7 +32,12 @@ namespace torsatra.Common.Model {
   public enum ApplicationAuth {
     NONE,
     SSL,
-    TLS
+    TLS,
+    SSOX,
+    SSOV3,
+    ASDP,
+    PingFederate,
+    NetIQ
   }
 
   /// <summary>

@@ -12,6 +12,8 @@ namespace torsatra.Common.Model
     {
         EXISTING_ORACLE,
         EXISTING_MSSQL,
-        SQLEXPRESS
+        SQLEXPRESS,
+        Oracle,
+        COMMON
     }
 }

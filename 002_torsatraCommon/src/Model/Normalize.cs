@@ -430,9 +430,9 @@ namespace torsatra.Common.Model
 
 
         /// <summary>
-        /// Null until assigned; callers must check before use.
+        /// Not_Installed until assigned.
         /// </summary>
-        private InstallState m_InstallState = null;
+        private InstallState m_InstallState;
 
         /// <summary>
         /// 安装状态.

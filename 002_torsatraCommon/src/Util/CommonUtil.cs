@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using Newtonsoft.Json;
+using JsonWriter = LitJson.JsonWriter;
 using torsatra.Common.Model;
 
 namespace torsatra.Common.Util

@@ -1,11 +1,6 @@
 using SOLDERALog;
-using torsatra.Common.DataSource;
-using torsatra.Common.DataSource.Impl;
 using torsatra.Common.DTO.Jober.Security;
-using torsatra.Common.Interface.DataAccess;
 using torsatra.Common.Model;
-using TORSATRAMessageLog;
-using torsatra.Common.Constants;
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices.Protocols;
@@ -14,8 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using torsatra.Common.I18N;
-using torsatra.Common.Domain;
-using torsatra.Common.DTO.Jober.Network;
 using System.Net;
 
 namespace torsatra.Common.Util

@@ -130,7 +130,7 @@ namespace torsatra.Common.Util
             {
                 m_ldapConn.UserDefinedServerCertValidationDelegate += (c, d) =>
                 {
-                    return d == null || d.Length == 0;
+                    return d == System.Net.Security.SslPolicyErrors.None;
                 };
             }
 
@@ -323,7 +323,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -447,7 +447,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -570,7 +570,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -631,7 +631,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -706,7 +706,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
 
@@ -1694,7 +1694,7 @@ namespace torsatra.Common.Util
                 SOLDERALogger.SETUP.InfoFormat("Can not find user when using System.DirectoryServices.Protocols.LdapConnection");
                 SOLDERALogger.SETUP.DebugFormat(Resource.Username, username);
                 var directoryEntry = new DirectoryEntry(string.Format("{0}://{1}:{2}/{3}", isSSL ? "LDAPS" : "LDAP", host, port, baseDN), username, password,
-                    AuthenticationTypes.Secure);
+                    System.DirectoryServices.AuthenticationTypes.Secure);
                 try
                 {
                     var mySearcher = new DirectorySearcher(directoryEntry, string.Format("(&(objectCategory=user)(sAMAccountName={0}))", EscapeCharacters(username)));
@@ -1787,7 +1787,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -1880,7 +1880,7 @@ namespace torsatra.Common.Util
                     {
                         utilADLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilADLdap.Connect();
@@ -1924,7 +1924,7 @@ namespace torsatra.Common.Util
                     {
                         utilLdap.LdapConnection.UserDefinedServerCertValidationDelegate += (c, d) =>
                         {
-                            return d == null || d.Length == 0;
+                            return d == System.Net.Security.SslPolicyErrors.None;
                         };
                     }
                     utilLdap.Connect();

@@ -558,7 +558,7 @@ namespace torsatra.Common.Util
                         byte[] buffer = null;
 
                         //文件包含路径
-                        int index = sourceFile.LastIndexOf("\\");
+                        int index = Math.Max(sourceFile.LastIndexOf("\\"), sourceFile.LastIndexOf("/"));
 
                         //truncate absoulte path
                         string fileName = sourceFile.Substring(index + 1, sourceFile.Length - index - 1);

@@ -8,6 +8,7 @@ namespace torsatra.Common.DTO.Jober.DataSource
         UPDATE,
         MOVE,
         DELETE,
-        NONE
+        NONE,
+        Both
     }
 }
