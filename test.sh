@@ -6,6 +6,15 @@ ROOT=$(pwd)
 stubs/host/install.sh >&2 || exit 1
 dotnet build SOLDERA.slnx -nologo -v q -clp:ErrorsOnly >&2 || { echo "0 passed, 1 failed"; exit 1; }
 
+# The directory, the Normalize service stand-in and the site, on loopback ports, for the HTTP tests.
+WORK=$(mktemp -d)
+PORT=18080; LDAP_PORT=13890; API_PORT=18099
+trap 'stubs/host/stop.sh "$WORK" >/dev/null 2>&1' EXIT
+{ stubs/ldap/run-slapd.sh $LDAP_PORT "$WORK" && stubs/host/run-service.sh $API_PORT $LDAP_PORT "$WORK" \
+  && API_PORT=$API_PORT stubs/host/run-site.sh 001_SOLDERAWebNConsole/src $PORT "$WORK"; } >&2 || echo "could not start the servers" >&2
+tests/servers.sh start "$WORK" >&2 || echo "could not start the library's test servers" >&2
+export SOLDERA_URL="http://127.0.0.1:$PORT/" SOLDERA_SERVICE_DATA="$WORK/service" SOLDERA_LDAP_PORT=$LDAP_PORT
+
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 RESULTS=$(mktemp -d)
 MONO_IOMAP=all mono "$RUNNER" tests/bin/Debug/net48/SOLDERA.Tests.dll -parallel none -noshadow -xml "$RESULTS/results.xml"

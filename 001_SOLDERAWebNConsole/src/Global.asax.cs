@@ -11,7 +11,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using torsatra.Common.Util;
 using SOLDERA.Web.Tool;
-using SOLDERA.Web.Tool.Utils;
 using SOLDERA.Web.BLL;
 using SOLDERA.Web.BLL.BLL;
 
@@ -69,13 +68,13 @@ namespace SOLDERA.Web.NConsole
         /// </summary>
         private void Application_Start(object sender, EventArgs e)
         {
-            SOLDERALog.SOLDERALogger.InitHomePath(Server.MapPath("~\\"));
+            SOLDERALog.SOLDERALogger.InitHomePath(Server.MapPath("~/"));
 
-            string currentPath = Server.MapPath("~\\");
+            string currentPath = Server.MapPath("~/");
             // The paths are built by plain concatenation, which relies on the mapped root ending
             // in a backslash.
-            SysInit.InitByTruePath(currentPath + "App_data\\", "SystemConfig.config");
-            TemplateCenter.Instance.InitByTruePath(currentPath, @"App_data\Template.config");
+            SysInit.InitByTruePath(currentPath + "App_Data\\", "SystemConfig.config");
+            TemplateCenter.Instance.InitByTruePath(currentPath, @"App_Data\Template.config");
 
             SOLDERALog.SOLDERALogger.WEB.Debug("Web System start....");
             EncryptUtil.ResetConfigFips();

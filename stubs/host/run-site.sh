@@ -7,11 +7,18 @@ PORT=${2:?PORT}; mkdir -p "${3:?WORKDIR}"; WORKDIR=$(cd "$3" && pwd)
 EXTRA=${4:+$(cd "$(dirname "$4")" && pwd)/$(basename "$4")}
 SOCK=$WORKDIR/mono.sock; rm -f "$SOCK"
 
-MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=unix:"$SOCK" \
+# The host runs from WORKDIR with a config that keeps the legacy unhandled-exception policy: Mono's
+# Novell LDAP reader thread can throw when a connection closes, which would end the whole host.
+rm -f "$WORKDIR/fastcgi-mono-server4.exe"; cp /usr/lib/mono/4.5/fastcgi-mono-server4.exe "$WORKDIR/"
+cat > "$WORKDIR/fastcgi-mono-server4.exe.config" <<CFG
+<configuration><dllmap dll="fpm_helper" target="libfpm_helper.so"/>
+<runtime><legacyUnhandledExceptionPolicy enabled="true"/></runtime></configuration>
+CFG
+MONO_IOMAP=all nohup mono "$WORKDIR/fastcgi-mono-server4.exe" /applications=/:"$WEBROOT" /socket=unix:"$SOCK" \
   /logfile="$WORKDIR/mono-fastcgi.log" /loglevels=Standard /printlog >"$WORKDIR/mono.out" 2>&1 &
 echo $! > "$WORKDIR/mono.pid"
 
-API=""; [ -n "$API_PORT" ] && API="location /soldera-api/ { proxy_pass http://127.0.0.1:$API_PORT/soldera-api/; proxy_set_header Host \$http_host; }"
+API=""; [ -n "$API_PORT" ] && API="location /soldera-api/ { proxy_pass http://127.0.0.1:$API_PORT/soldera-api/; }"
 cat > "$WORKDIR/nginx.conf" <<CONF
 user $(id -un) $(id -gn);
 worker_processes 1;

@@ -153,7 +153,9 @@ namespace torsatra.Common.Configuration {
             if (reader.IsEmptyElement) {
                 return;
             }
-            while (reader.Read()) {
+            // Reads only inside this element, then steps past its end tag.
+            int depth = reader.Depth;
+            while (reader.Read() && reader.Depth > depth) {
                 if (reader.NodeType == XmlNodeType.Element) {
                     string key = reader.Name;
                     string value = "";
@@ -168,6 +170,7 @@ namespace torsatra.Common.Configuration {
                     this[key] = value;
                 }
             }
+            reader.Read();
         }
         #endregion Implementation of IXmlSerializable
 

@@ -268,7 +268,20 @@ namespace torsatra.Common.Configuration
         /// The hashtable indexes entries by upper-cased key for case-insensitive lookup, while the
         /// list keeps insertion order for index access and serialization.
         /// </summary>
+        // Not binary-serialized: Mono cannot serialize a synchronized Hashtable (its GetObjectData
+        // throws PlatformNotSupportedException), so it is rebuilt from keyValList after deserializing.
+        [NonSerialized]
         private Hashtable dataHash = Hashtable.Synchronized(new Hashtable());
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RebuildDataHash(System.Runtime.Serialization.StreamingContext context)
+        {
+            dataHash = Hashtable.Synchronized(new Hashtable());
+            foreach (KeyVal keyVal in keyValList)
+            {
+                dataHash[keyVal.Key.ToUpper()] = keyVal;
+            }
+        }
         //保存key,val数据，用来是控制序列化后配置文件的顺序和dataHash相同
         private List<KeyVal> keyValList = new List<KeyVal>();
 

@@ -272,8 +272,8 @@ namespace torsatra.Common.DTO
 
         /// <summary>
         /// Writes the config in the layout FromXML reads. Passwords are encoded with
-        /// EncryptUtil.SafeEncode, both the connection password and any setting named PASSWORD in
-        /// any letter case.
+        /// EncryptUtil.SafeRSAEncode, which Connection.CreateNew decodes, both the connection
+        /// password and any setting named PASSWORD in any letter case.
         /// </summary>
         public static String ToXML(TaskExtractorConfig extractorConfig)
         {
@@ -298,7 +298,7 @@ namespace torsatra.Common.DTO
                     writer.WriteAttributeString("Type", connection.Type.ToString());
                     writer.WriteAttributeString("Impersonate", connection.Impersonate.ToString());
                     writer.WriteAttributeString("User", connection.ConnectAsUser);
-                    writer.WriteAttributeString("Password", EncryptUtil.SafeEncode(connection.ConnectAsPassword));
+                    writer.WriteAttributeString("Password", EncryptUtil.SafeRSAEncode(connection.ConnectAsPassword));
                     foreach (var pair in connection.Settings)
                     {
                         writer.WriteStartElement("Property");
@@ -307,7 +307,7 @@ namespace torsatra.Common.DTO
                         // name is compared without regard to case.
                         if (pair.Key.Equals("PASSWORD", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            writer.WriteAttributeString("Value", EncryptUtil.SafeEncode(pair.Value));
+                            writer.WriteAttributeString("Value", EncryptUtil.SafeRSAEncode(pair.Value));
                         }
                         else
                         {

@@ -82,6 +82,7 @@ namespace torsatra.Common.DataPacketExpress
         // int compress2     (Bytef *dest,   uLongf *destLen, const Bytef *source, uLong sourceLen,
         //                                   int level);
         // int uncompress    (Bytef *dest,   uLongf *destLen, const Bytef *source, uLong sourceLen);
+        // uLong is 64 bits on Linux (LP64), hence ulong below; Mono maps zlib1.dll to libz.so.1.
         #endregion
 
         /// <summary>
@@ -93,7 +94,7 @@ namespace torsatra.Common.DataPacketExpress
         /// <param name="sourceLen">Source Buffer Length</param>
         /// <returns>execute result</returns>
         [DllImport("zlib1.dll", EntryPoint = "compress", CallingConvention = CallingConvention.Cdecl)]
-        private static extern short compress(IntPtr dest, ref uint destLen, IntPtr source, uint sourceLen);
+        private static extern short compress(IntPtr dest, ref ulong destLen, IntPtr source, ulong sourceLen);
 
 
         /// <summary>
@@ -105,7 +106,7 @@ namespace torsatra.Common.DataPacketExpress
         /// <param name="sourceLen">Source Buffer Length</param>
         /// <returns>execute result</returns>
         [DllImport("zlib1.dll", EntryPoint = "uncompress", CallingConvention = CallingConvention.Cdecl)]
-        private static extern short uncompress(IntPtr dest, ref uint destLen, IntPtr source, uint sourceLen);
+        private static extern short uncompress(IntPtr dest, ref ulong destLen, IntPtr source, ulong sourceLen);
         #endregion
 
         #endregion
@@ -205,7 +206,7 @@ namespace torsatra.Common.DataPacketExpress
                 uint sourceLen = (uint)source.Length;
 
                 // Calculate destination length.
-                uint destLen = (uint)Math.Ceiling(1.001 * sourceLen) + 12;
+                ulong destLen = (uint)Math.Ceiling(1.001 * sourceLen) + 12;
                 // The buffer is sized as 0.1% over the source plus 12 bytes, the bound zlib states
                 // for compress. For example, 200000 source bytes give a 200212-byte buffer.
                 byte[] dest = new byte[destLen];
@@ -292,7 +293,7 @@ namespace torsatra.Common.DataPacketExpress
                 uint sourceLen = (uint)source.Length;
 
                 // Calculate destination length.
-                uint destLen = (uint)Math.Ceiling(1.001 * sourceLen) + 12;
+                ulong destLen = (uint)Math.Ceiling(1.001 * sourceLen) + 12;
                 byte[] dest = new byte[destLen];
 
                 // Compress...
@@ -470,7 +471,7 @@ namespace torsatra.Common.DataPacketExpress
 
                 // The buffer is sized from the header. uncompress fails if the data expands beyond
                 // this size, and otherwise writes the real size back into destLen.
-                uint destLen = (uint)contentOriginalLengthInt;
+                ulong destLen = (uint)contentOriginalLengthInt;
                 byte[] dest = new byte[destLen];
 
                 Uncompress(ref dest, ref destLen, source, sourceLen);
@@ -525,7 +526,7 @@ namespace torsatra.Common.DataPacketExpress
         /// <param name="source">Buffer containing uncompressed data.</param>
         /// <param name="sourceLen">Size of uncompressed data.</param>
         /// <returns>zlib result code, 0 on success</returns>
-        private static short Compress(ref byte[] dest, ref uint destLen, byte[] source, uint sourceLen)
+        private static short Compress(ref byte[] dest, ref ulong destLen, byte[] source, uint sourceLen)
         {
             GCHandle handleDest;
             GCHandle handleSource;
@@ -555,7 +556,7 @@ namespace torsatra.Common.DataPacketExpress
         /// <param name="source">Buffer containing compressed data.</param>
         /// <param name="sourceLen">Size of compressed data.</param>
         /// <returns>zlib result code, 0 on success</returns>
-        private static short Uncompress(ref byte[] dest, ref uint destLen, byte[] source, uint sourceLen)
+        private static short Uncompress(ref byte[] dest, ref ulong destLen, byte[] source, uint sourceLen)
         {
             GCHandle handleDest;
             GCHandle handleSource;

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="SOLDERA.Web.NConsole.Process.FingerPrints.EditFingerPrintsProcess" %>

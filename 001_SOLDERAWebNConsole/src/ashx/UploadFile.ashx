@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="SOLDERA.Web.NConsole.ashx.UploadFile" %>

@@ -1,0 +1,48 @@
+#!/bin/bash
+# Servers that the library's tests use, on loopback ports: servers.sh start|stop WORKDIR
+#   FTP  127.0.0.1:12121  python3-pyftpdlib, user soldera/soldera123, root WORKDIR/ftp   (ftpd.pid)
+#   SFTP 127.0.0.1:12222  openssh-server's sshd, user soldera-sftp/sftp123 (a local account made
+#        here), chrooted to a root-owned folder /run/soldera-sftp.* holding "upload"    (sshd.pid)
+# sshd refuses a chroot under a world-writable folder such as /tmp, hence /run.
+CMD=${1:?usage: servers.sh start|stop WORKDIR}; WORKDIR=${2:?usage: servers.sh start|stop WORKDIR}
+FTP_PORT=12121; SFTP_PORT=12222; SFTP_USER=soldera-sftp
+wait_port() { for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; return 1; }
+
+if [ "$CMD" = stop ]; then
+  for f in ftpd.pid sshd.pid; do
+    [ -f "$WORKDIR/$f" ] || continue
+    pid=$(cat "$WORKDIR/$f"); kill "$pid" 2>/dev/null
+    for i in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+    kill -9 "$pid" 2>/dev/null; rm -f "$WORKDIR/$f"
+  done
+  [ -f "$WORKDIR/sftp.root" ] && rm -rf "$(cat "$WORKDIR/sftp.root")" "$WORKDIR/sftp.root"
+  exit 0
+fi
+
+mkdir -p "$WORKDIR/ftp"; WORKDIR=$(cd "$WORKDIR" && pwd)
+/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p $FTP_PORT -w -d "$WORKDIR/ftp" -u soldera -P soldera123 \
+  >"$WORKDIR/ftpd.log" 2>&1 &
+echo $! >"$WORKDIR/ftpd.pid"
+
+id $SFTP_USER >/dev/null 2>&1 || useradd -M -d /nonexistent -s /usr/sbin/nologin $SFTP_USER
+echo "$SFTP_USER:sftp123" | chpasswd
+ROOT=$(mktemp -d /run/soldera-sftp.XXXXXX); echo "$ROOT" >"$WORKDIR/sftp.root"
+chmod 755 "$ROOT"; mkdir "$ROOT/upload"; chown $SFTP_USER "$ROOT/upload"
+mkdir -p /run/sshd
+rm -f "$WORKDIR/ssh_host_ed25519_key"*; ssh-keygen -q -t ed25519 -N '' -f "$WORKDIR/ssh_host_ed25519_key"
+cat >"$WORKDIR/sshd_config" <<EOF
+ListenAddress 127.0.0.1
+Port $SFTP_PORT
+HostKey $WORKDIR/ssh_host_ed25519_key
+PidFile $WORKDIR/sshd.pid
+UsePAM no
+PasswordAuthentication yes
+KbdInteractiveAuthentication no
+AllowUsers $SFTP_USER
+Subsystem sftp internal-sftp
+ChrootDirectory $ROOT
+ForceCommand internal-sftp
+EOF
+/usr/sbin/sshd -f "$WORKDIR/sshd_config" -E "$WORKDIR/sshd.log" || exit 1
+wait_port $FTP_PORT && wait_port $SFTP_PORT || exit 1
+echo "ftp on 127.0.0.1:$FTP_PORT, sftp on 127.0.0.1:$SFTP_PORT"
