@@ -24,7 +24,7 @@ namespace NormalizeService
         public string Version { get; set; }
     }
 
-    public class ConfigurationService : MarshalByRefObject, IConfigurationService
+    public partial class ConfigurationService : MarshalByRefObject, IConfigurationService
     {
         public const string NormConfigFile = "Norm.Configuration.config";
         public const string ConsoleConfigFile = "ConsoleNormConfig.json";

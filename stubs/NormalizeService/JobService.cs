@@ -8,7 +8,7 @@ using torsatra.Common.ServiceInterfaces;
 
 namespace NormalizeService
 {
-    public class JobService : MarshalByRefObject, IJobService
+    public partial class JobService : MarshalByRefObject, IJobService
     {
         public const string UserTrackFile = "UserTrack.json";
 

@@ -10,7 +10,7 @@ namespace SOLDERA.Web.BLL.BLL
     /// The console's job logic: it builds and checks what the pages and services send, and asks
     /// the Normalize service for what the service holds.
     /// </summary>
-    public static class JobBLL
+    public static partial class JobBLL
     {
         #region Identity and licence
 

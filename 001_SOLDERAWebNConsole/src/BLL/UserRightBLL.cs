@@ -11,7 +11,7 @@ namespace SOLDERA.Web.BLL.BLL
     /// Users, groups and rights: the directory through LDAPUtil (LDAPADUtil for Active Directory)
     /// with the LDAP settings of the norm configuration, the rights through UserRightMgr.
     /// </summary>
-    public static class UserRightBLL
+    public static partial class UserRightBLL
     {
         private static LDAPConfig GetLDAPConfig()
         {

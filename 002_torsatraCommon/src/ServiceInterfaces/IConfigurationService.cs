@@ -7,7 +7,7 @@ namespace torsatra.Common.ServiceInterfaces
     /// The Normalize service's configuration: the norm configuration, the console's own settings,
     /// the registered company and key, and the versions it runs.
     /// </summary>
-    public interface IConfigurationService
+    public partial interface IConfigurationService
     {
         NormConfig GetNormConfig();
 

@@ -5,7 +5,7 @@ namespace torsatra.Common.ServiceInterfaces
     /// <summary>
     /// What the Normalize service holds for the console's jobs.
     /// </summary>
-    public interface IJobService
+    public partial interface IJobService
     {
         /// <summary>
         /// Stores the tracking entry and returns its new id.
