@@ -86,7 +86,7 @@ namespace SOLDERA.Tests.Common
         public void CentralSiteConnectsOnlyWithAHost()
         {
             Assert.Null(CentralSite.CreateConnection(new CentralSite()));
-            var site = new CentralSite { Conn_Host = "db2", Conn_Catalog = "central", Conn_User = "sa", Conn_Password = "pw" };
+            var site = new CentralSite { Conn_Host = "db2", Conn_Catalog = "central", Conn_User = "sa", Conn_Password = "pw", Conn_IsWindowsAuth = false };
             Connection conn = CentralSite.CreateConnection(site);
             Assert.Equal("Data Source=db2;Initial Catalog=central;User ID=sa;Password=pw;", StringUtil.GetMSSqlServerConnectString(conn.Settings));
             Assert.Equal("pw", ((DBConnectionSQLServer)DBConnectionBase.CreateNew(conn)).Password);

@@ -1,0 +1,34 @@
+// The console's one shared script: calls a page's ASMX methods (HTTP POST form, answer read as text)
+// and loads or saves an object's JSON in a textarea through them.
+var Console = {
+    // POSTs the parameters to /Services/<service>.asmx/<method>; calls done(text) with the method's
+    // result (the text of the XML answer's root element), or fail(message).
+    call: function (service, method, params, done, fail) {
+        var body = [];
+        for (var name in params) { body.push(encodeURIComponent(name) + "=" + encodeURIComponent(params[name])); }
+        var xhr = new XMLHttpRequest();
+        xhr.open("POST", (window.webRoot || "/") + "Services/" + service + ".asmx/" + method);
+        xhr.setRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+        xhr.onload = function () {
+            if (xhr.status !== 200) { (fail || alert)(method + ": " + xhr.status + " " + xhr.statusText); return; }
+            var root = xhr.responseXML && xhr.responseXML.documentElement;
+            if (done) { done(root ? root.textContent : xhr.responseText); }
+        };
+        xhr.send(body.join("&"));
+    },
+    // Fills the textarea with the (indented) JSON that the method returns.
+    load: function (textareaId, service, method, params) {
+        Console.call(service, method, params, function (text) {
+            var box = document.getElementById(textareaId);
+            try { box.value = JSON.stringify(JSON.parse(text), null, 2); } catch (e) { box.value = text; }
+        });
+    },
+    // Sends the textarea's JSON as the method's parameter `paramName` and shows the answer in `statusId`.
+    save: function (textareaId, service, method, paramName, statusId, extra) {
+        var params = extra || {};
+        params[paramName] = document.getElementById(textareaId).value;
+        Console.call(service, method, params, function (text) {
+            document.getElementById(statusId).textContent = "Saved: " + text;
+        }, function (message) { document.getElementById(statusId).textContent = "Failed: " + message; });
+    }
+};
