@@ -9,7 +9,7 @@ dotnet build SOLDERA.slnx -nologo -v q -clp:ErrorsOnly >&2 || { echo "0 passed, 
 # The directory, the Normalize service stand-in and the site, on loopback ports, for the HTTP tests.
 WORK=$(mktemp -d)
 PORT=18080; LDAP_PORT=13890; API_PORT=18099
-trap 'stubs/host/stop.sh "$WORK" >/dev/null 2>&1' EXIT
+trap 'tests/servers.sh stop "$WORK" >/dev/null 2>&1; stubs/host/stop.sh "$WORK" >/dev/null 2>&1' EXIT
 { stubs/ldap/run-slapd.sh $LDAP_PORT "$WORK" && stubs/host/run-service.sh $API_PORT $LDAP_PORT "$WORK" \
   && API_PORT=$API_PORT stubs/host/run-site.sh 001_SOLDERAWebNConsole/src $PORT "$WORK"; } >&2 || echo "could not start the servers" >&2
 tests/servers.sh start "$WORK" >&2 || echo "could not start the library's test servers" >&2

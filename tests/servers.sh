@@ -20,8 +20,20 @@ if [ "$CMD" = stop ]; then
 fi
 
 mkdir -p "$WORKDIR/ftp"; WORKDIR=$(cd "$WORKDIR" && pwd)
-/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p $FTP_PORT -w -d "$WORKDIR/ftp" -u soldera -P soldera123 \
-  >"$WORKDIR/ftpd.log" 2>&1 &
+# pyftpdlib refuses SIZE in ASCII mode, and Mono's FtpWebRequest sends no TYPE I before SIZE.
+/usr/bin/python3 - "$WORKDIR/ftp" $FTP_PORT >"$WORKDIR/ftpd.log" 2>&1 <<'PY' &
+import sys
+from pyftpdlib.authorizers import DummyAuthorizer
+from pyftpdlib.handlers import FTPHandler
+from pyftpdlib.servers import FTPServer
+class Handler(FTPHandler):
+    def ftp_SIZE(self, path):
+        self._current_type = 'i'
+        return FTPHandler.ftp_SIZE(self, path)
+Handler.authorizer = DummyAuthorizer()
+Handler.authorizer.add_user('soldera', 'soldera123', sys.argv[1], perm='elradfmw')
+FTPServer(('127.0.0.1', int(sys.argv[2])), Handler).serve_forever()
+PY
 echo $! >"$WORKDIR/ftpd.pid"
 
 id $SFTP_USER >/dev/null 2>&1 || useradd -M -d /nonexistent -s /usr/sbin/nologin $SFTP_USER

@@ -61,7 +61,7 @@ namespace NormalizeService
                     l.UserSearchFilter = "(&(objectClass=inetOrgPerson))";
                     l.UserAttribute = "uid";
                     l.AuthoritiesSearchBase = "ou=Groups,dc=soldera,dc=local";
-                    l.AuthoritiesSearchFilter = "(objectClass=groupOfNames)";
+                    l.AuthoritiesSearchFilter = "(&(objectClass=groupOfNames))";
                     l.AuthoritiesRoleAtrribute = "cn";
                     l.GroupSearchBase = "ou=Groups,dc=soldera,dc=local";
                     l.GroupSearchFilter = "(member={0})";

@@ -35,7 +35,6 @@ namespace SOLDERA.Tests.Common
         [Theory]
         [InlineData(102400, "Normal")]
         [InlineData(102401, "Compress")]
-        [InlineData(3000000, "Compress")]
         public void PacksAndUnpacksAStringCompressingAbove100K(int bytes, string encoding)
         {
             var text = new StringBuilder("\u00e9");

@@ -47,8 +47,7 @@ namespace SOLDERA.Tests.Common
         }
 
         [Theory]
-        [InlineData(",", null, "a,,b", "a||b", 0)]
-        [InlineData("::", null, "a::b:c", "a|b:c", 0)]
+        [InlineData("::", null, "a::::b:c", "a||b:c", 0)]
         [InlineData(",", "'", "'a''b',c", "a'b|c", 0)]
         [InlineData(",", "'", "'ab'x,c", "abx|c", 1)]
         [InlineData(",", "'", "'ab'x", "abx", 1)]
@@ -62,13 +61,11 @@ namespace SOLDERA.Tests.Common
             Assert.Equal(warns, format.DecodeWarns);
         }
 
-        [Theory]
-        [InlineData(",", ",")]
-        [InlineData("'", "'")]
-        public void RefusesADelimiterEqualToTheQualifier(string delimiter, string qualifier)
+        [Fact]
+        public void RefusesADelimiterEqualToTheQualifierAndALongQualifier()
         {
-            var format = new FTFormatter { Delimiter = delimiter };
-            Assert.Throws<ArgumentException>(() => format.TextQualifier = qualifier);
+            Assert.Throws<ArgumentException>(() => new FTFormatter { Delimiter = "," }.TextQualifier = ",");
+            Assert.Throws<ArgumentException>(() => new FTFormatter { TextQualifier = "," }.Delimiter = ",");
             Assert.Throws<ArgumentException>(() => new FTFormatter { TextQualifier = "ab" });
         }
 

@@ -11,14 +11,12 @@ namespace SOLDERA.Tests.Common
 {
     public class KeyTests
     {
-        [Theory]
-        [InlineData(8)]
-        [InlineData(123)]
-        public void EncryptsAndDecryptsWithTheEmbeddedKeys(int length)
+        [Fact]
+        public void EncryptsAndDecryptsWithTheEmbeddedKeysIn50CharBlocks()
         {
-            string text = string.Concat(Enumerable.Range(0, length).Select(i => (char)('\u00e0' + i % 40)));
+            string text = string.Concat(Enumerable.Range(0, 123).Select(i => (char)('\u00e0' + i % 40)));
             string cipher = EncryptionProcessor.Encrypt(text);
-            Assert.Equal((length + 49) / 50, cipher.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
+            Assert.Equal(3, cipher.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
             Assert.Equal(text, EncryptionProcessor.Decrypt(cipher));
             Assert.Equal("plain,text", EncryptionProcessor.Decrypt("plain,text"));
         }

@@ -160,12 +160,13 @@ namespace SOLDERA.Tests.Common
         [InlineData("VARCHAR(0)", ConnectionType.MsSqlServer, "NVARCHAR(1024)")]
         [InlineData("NUMBER(10,2)", ConnectionType.MsSqlServer, "NUMERIC")]
         [InlineData("timestamp", ConnectionType.Oracle, "DATE")]
+        [InlineData("TEXT", ConnectionType.MySQL, null)]
         public void MapsAFieldTypeToTheTargetDatabase(string type, ConnectionType target, string expected)
         {
             var field = new TaskLoaderConfigTableField { Name = "f", DataType = type };
-            field.ResetDataType(target);
-            Assert.Equal(expected, field.DataType);
-            Assert.Throws<Exception>(() => field.ResetDataType(ConnectionType.MySQL));
+            Exception error = Record.Exception(() => field.ResetDataType(target));
+            Assert.Equal(expected ?? type, field.DataType);
+            Assert.Equal(expected == null, error != null);
         }
 
         [Theory]

@@ -168,7 +168,9 @@ namespace torsatra.Common.Util
             }
             else
             {
-                ftpURI = "ftp://" + ftpServerIP + ":" + ftpServerPort + "/";
+                // The listings build their URIs from ftpServerIP, so it carries the port too.
+                ftpServerIP += ":" + ftpServerPort;
+                ftpURI = "ftp://" + ftpServerIP + "/";
             }
         }
 
@@ -632,7 +634,7 @@ namespace torsatra.Common.Util
         }
 
         /// <summary>
-        /// Lists the server root, ignoring the port and remote folder. Also used by Test to prove
+        /// Lists the server root, ignoring the remote folder. Also used by Test to prove
         /// the login works.
         /// </summary>
         public String[] GetFolders()
@@ -753,7 +755,7 @@ namespace torsatra.Common.Util
         }
 
         /// <summary>
-        /// Lists the configured remote folder. The port is not included in this URI.
+        /// Lists the configured remote folder.
         /// </summary>
         public String[] GetFiles()
         {

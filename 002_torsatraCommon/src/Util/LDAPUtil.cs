@@ -145,7 +145,12 @@ namespace torsatra.Common.Util
         {
             // disonnect to server
             if (this.LdapConnection.Connected)
+            {
+                // Mono's Novell client races its reader thread when it unbinds a bound connection
+                // (NullReferenceException or a crash); an anonymous one closes without an unbind.
+                try { this.LdapConnection.Bind(null, null); } catch (LdapException) { }
                 this.LdapConnection.Disconnect();
+            }
         }
 
 
@@ -209,7 +214,7 @@ namespace torsatra.Common.Util
                 }
             }
 
-            LdapConnection.Disconnect();
+            this.Disconnect();
             System.Threading.Thread.Sleep(100);
             return ldaps;
         }
@@ -238,7 +243,6 @@ namespace torsatra.Common.Util
             {
                 using (LDAPUtil utilADLdap = new LDAPUtil())
                 {
-                    utilADLdap.Dispose();
                     utilADLdap.LdapServer = arrURL[0];
                     utilADLdap.LdapServerPort = int.Parse(arrURL[1]);
                     utilADLdap.LoginDN = config.ManagerDN;
@@ -1288,7 +1292,6 @@ namespace torsatra.Common.Util
                 string[] arrURL = ParseLDAPURL(ldapConfig.URL);
                 using (LDAPUtil utilADLdap = new LDAPUtil())
                 {
-                    utilADLdap.Dispose();
                     utilADLdap.LdapServer = arrURL[0];
                     utilADLdap.LdapServerPort = int.Parse(arrURL[1]);
                     utilADLdap.LoginDN = userEntry.DN;
