@@ -357,9 +357,9 @@ namespace SOLDERA.Web.NConsole
                         // formatting below then run on their defaults.
                         if (jobData != null)
                         {
-                            ectsData = jobData.GetValByKey<Extraction>("EXTRACTION");
-                            normData = jobData.GetValByKey<NormProcess>("NORMPROCESS");
-                            staticData = jobData.GetValByKey<Statistics>("STATS");
+                            ectsData = CommonUtil.JsonDeserialize<Extraction>(jobData.GetValByKey<string>("EXTRACTION"));
+                            normData = CommonUtil.JsonDeserialize<NormProcess>(jobData.GetValByKey<string>("NORMPROCESS"));
+                            staticData = CommonUtil.JsonDeserialize<Statistics>(jobData.GetValByKey<string>("STATS"));
                         }
 
                         block.InvId = jobTask.InventoryId;

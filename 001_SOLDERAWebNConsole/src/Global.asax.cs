@@ -207,14 +207,22 @@ namespace SOLDERA.Web.NConsole
                 }
             }
             #endregion
+        }
 
-            // Authenticated requests get the page and service check. Anonymous requests are only
-            // checked for the admin console service.
+        /// <summary>
+        /// Authenticated requests get the page and service check, before the handler runs, so a
+        /// refused request does nothing. Anonymous requests are only checked for the admin console
+        /// service.
+        /// </summary>
+        private void Application_PostAcquireRequestState(object sender, EventArgs e)
+        {
             if (Request.IsAuthenticated)
             {
                 if (RedirectByAuthenticated())
                 {
-                    return;
+                    // A refused service call keeps its bare 401 (no redirect to the login page).
+                    Response.SuppressFormsAuthenticationRedirect = true;
+                    CompleteRequest();
                 }
             }
             else

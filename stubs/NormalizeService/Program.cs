@@ -54,6 +54,7 @@ namespace NormalizeService
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(JobService), "JobService", WellKnownObjectMode.Singleton);
 
             new RoleMappingApi(apiPort).Start();
+            CatalogSite.Start(apiPort);
 
             Console.WriteLine("NormalizeService listening tcp 127.0.0.1:{0} api 127.0.0.1:{1} data {2}", port, apiPort, dir);
             Console.Out.Flush();

@@ -13,6 +13,7 @@ namespace SOLDERA.Web.NConsole.HttpModules
 
     private void context_BeginRequest(object sender, EventArgs e)
     {
+      if (!SOLDERA.Web.BLL.BLL.JobBLL.IsNormalizeConsoleDeactivated()) return;
       var app = (HttpApplication)sender;
       var context = app.Context;
       var isWsRequest = Path.GetExtension(context.Request.FilePath).Equals(".asmx", StringComparison.OrdinalIgnoreCase);
@@ -20,7 +21,7 @@ namespace SOLDERA.Web.NConsole.HttpModules
         !context.Request.FilePath.Contains("DowloadFile.ashx") &&
         context.Request.FilePath.IndexOf("DeactivateConsole.aspx", StringComparison.OrdinalIgnoreCase) < 0)
       {
-        context.Response.Redirect("Deactivate/DeactivateConsole.aspx");
+        context.Response.Redirect("~/Deactivate/DeactivateConsole.aspx");
       }
     }
 

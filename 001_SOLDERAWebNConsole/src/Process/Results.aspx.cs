@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using System.Web;
 using torsatra.Common.Configuration;
-using torsatra.Common.Infrastructure.Extensions;
 
 namespace SOLDERA.Web.NConsole.Process
 {

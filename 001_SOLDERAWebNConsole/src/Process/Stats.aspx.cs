@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using torsatra.Common.Util;
 using SOLDERA.Web.BLL;
 using SOLDERA.Web.BLL.BLL;
-using torsatra.Common.CommonEnums;
 using SOLDERA.Web.Templates;
 using torsatra.Common.Configuration;
 
@@ -89,9 +88,9 @@ namespace SOLDERA.Web.NConsole.Process
                 torsatra.Common.Model.DataItem jsonObj = torsatra.Common.Util.CommonUtil.JsonDeserialize<torsatra.Common.Model.DataItem>(data);
                 if (jsonObj != null)
                 {
-                    ext = jsonObj.GetValByKey<torsatra.Common.DTO.Jober.Process.Extraction>("EXTRACTION");
-                    norm = jsonObj.GetValByKey<torsatra.Common.DTO.Jober.Process.NormProcess>("NORMPROCESS");
-                    sts = jsonObj.GetValByKey<torsatra.Common.DTO.Jober.Process.Statistics>("STATS");
+                    ext = torsatra.Common.Util.CommonUtil.JsonDeserialize<torsatra.Common.DTO.Jober.Process.Extraction>(jsonObj.GetValByKey<string>("EXTRACTION"));
+                    norm = torsatra.Common.Util.CommonUtil.JsonDeserialize<torsatra.Common.DTO.Jober.Process.NormProcess>(jsonObj.GetValByKey<string>("NORMPROCESS"));
+                    sts = torsatra.Common.Util.CommonUtil.JsonDeserialize<torsatra.Common.DTO.Jober.Process.Statistics>(jsonObj.GetValByKey<string>("STATS"));
                 }
 
                 #region Extraction

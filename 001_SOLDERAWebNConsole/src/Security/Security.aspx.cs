@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using SOLDERA.Web.Templates;
 using System.Threading;
 using SOLDERA.Web.BLL;
-using TORSATRA.Common.Data;
 using torsatra.Common.ServiceInterfaces;
 using SOLDERA.Web.BLL.BLL;
 using SOLDERA.Web.Tool;

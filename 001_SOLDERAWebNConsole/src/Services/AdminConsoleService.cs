@@ -529,7 +529,7 @@ namespace SOLDERA.Web.NConsole.Services
 
             GetLocalRealIP(ref validRequestList);
 
-            string ipFilePath = Server.MapPath("~\\App_data\\UserConsoleIP.temp");
+            string ipFilePath = Server.MapPath("~/App_Data/UserConsoleIP.temp");
             if (File.Exists(ipFilePath))
             {
                 using (StreamReader sr = new StreamReader(ipFilePath, Encoding.UTF8))

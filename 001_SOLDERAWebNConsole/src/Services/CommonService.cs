@@ -13,11 +13,10 @@ using System.Xml.Serialization;
 using System.Text;
 using torsatra.Common.Util;
 using System.Web.Security;
-using torsatra.Common.Const.ConstMgr;
+using torsatra.Common.Const;
 using torsatra.Common.Model;
 using torsatra.Common.DTO;
 using torsatra.Common.DTO.Jober.UI;
-using torsatra.Common.DTO.Jober.Metrics;
 using torsatra.Common.DTO.Jober.Process;
 using torsatra.Common.DTO.Jober.DataSource;
 using torsatra.Common.DTO.Jober.Normalize;
@@ -25,19 +24,11 @@ using System.Web.Services.Protocols;
 using System.Web.Script.Serialization;
 using torsatra.Common.Exceptions;
 using SOLDERALog;
-using SOLDERA.Web.NConsole.Util;
 using SOLDERA.Web.NConsole.l18N;
-using SOLDERA.Web.NConsole.ConsoleMemory;
-using torsatra.Common.DTO.Common;
 using torsatra.Common.DTO.Jober.Schedule;
 using torsatra.Common.DTO.Jober.Flow;
-using torsatra.Common.DTO.Jober.Permissions;
-using SOLDERA.Web.Tool.soldera.ncm.web.provider;
 using torsatra.Common.Configuration;
-using torsatra.Common.Utilities;
-using torsatra.Common.Interfaces.Configuration;
 using System.Web.SessionState;
-using LicenseHelper.SystemLevel;
 
 namespace SOLDERA.Web.NConsole.Services {
     [WebService(Namespace = "http://tempuri.org/")]
@@ -983,7 +974,7 @@ namespace SOLDERA.Web.NConsole.Services {
         [WebMethod(Description = "string WriteUserConsoleIP()")]
         public string WriteUserConsoleIP() {
             string flag = "Fail";
-            string tempmodel = Server.MapPath("~\\App_data\\UserConsoleIP.temp");
+            string tempmodel = Server.MapPath("~/App_Data/UserConsoleIP.temp");
             using (StreamWriter streamWriter = new StreamWriter(tempmodel, false, Encoding.UTF8)) {
                 string value = HttpContext.Current.Request.UserHostAddress;
                 streamWriter.Write(value);

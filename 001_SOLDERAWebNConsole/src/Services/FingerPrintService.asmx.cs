@@ -14,6 +14,7 @@ using System.Web.Security;
 using torsatra.Common.Util;
 using SOLDERA.Web.Tool;
 using System.IO;
+using LitJson;
 using SOLDERALog;
 
 namespace SOLDERA.Web.NConsole.Services

@@ -14,7 +14,6 @@ using torsatra.Common.Const;
 using System.Web.Security;
 using torsatra.Common.Util;
 using SOLDERA.Web.Tool;
-using SOLDERA.Web.BLL.Impl;
 using SOLDERALog;
 
 namespace SOLDERA.Web.NConsole.Services

@@ -13,7 +13,6 @@ using torsatra.Common.Const;
 using System.Web.Security;
 using torsatra.Common.Util;
 using SOLDERA.Web.Tool;
-using SOLDERA.Web.BLL.Impl;
 using SOLDERALog;
 using System.Xml.Serialization;
 using torsatra.Common.DTO.Jober;

@@ -10,7 +10,7 @@ using torsatra.Common.DTO.Jober.Schedule;
 using SOLDERA.Web.Tool;
 using System.Web.Script.Services;
 using torsatra.Common.Model;
-using torsatra.Common.Const.ConstMgr;
+using static torsatra.Common.Const.ConstMgr;
 using System.Text.RegularExpressions;
 
 namespace SOLDERA.Web.NConsole.Services

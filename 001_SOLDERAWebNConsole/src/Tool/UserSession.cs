@@ -60,14 +60,15 @@ namespace SOLDERA.Web.Tool
 
         /// <summary>
         /// The user's directory groups as a JSON list of names, kept in the session. A session
-        /// that has none yet (sign-in renews the session) reads them again from the directory.
+        /// that has none yet (sign-in renews the session) reads them again from the directory, and
+        /// so does every request without a session (ASMX methods have none).
         /// </summary>
         public string Groups
         {
             get
             {
                 string groups = GetSessionValue(GroupsKey);
-                if (string.IsNullOrEmpty(groups) && UserName.Length > 0 && _context.Session != null)
+                if (string.IsNullOrEmpty(groups) && UserName.Length > 0)
                 {
                     groups = CommonUtil.JsonSerializer(SOLDERA.Web.BLL.BLL.UserRightBLL.GetLDAPGroupForUser(UserName));
                     SetSessionValue(GroupsKey, groups);

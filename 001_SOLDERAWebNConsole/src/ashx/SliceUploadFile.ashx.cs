@@ -3,6 +3,7 @@ using System.IO;
 using System.Web;
 using SOLDERALog;
 using torsatra.Common.Util;
+using LitJson;
 
 namespace SOLDERA.Web.NConsole.ashx
 {

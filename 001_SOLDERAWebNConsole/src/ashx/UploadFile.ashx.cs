@@ -3,6 +3,7 @@ using System.Web;
 using System.IO;
 using SOLDERALog;
 using torsatra.Common.Util;
+using LitJson;
 
 namespace SOLDERA.Web.NConsole.ashx
 {

@@ -727,7 +727,7 @@ namespace torsatra.Common.Configuration
             // Returns true when the removal would leave no authorized administrator. For example,
             // with 2 admins and both names in the list, 2 <= 2 is true; with only one of them
             // listed, 2 <= 1 is false.
-            if (administratorCount <= isAuthTrueCount)
+            if (isAuthTrueCount > 0 && administratorCount <= isAuthTrueCount)
             {
                 return true;
             }
@@ -757,8 +757,8 @@ namespace torsatra.Common.Configuration
                 }
             }
             // Returns true when every authorized TECHNOPEDIA_ADMIN entry would be removed. With
-            // zero such admins, 0 <= 0 also returns true.
-            if (administratorCount <= isAuthTrueCount)
+            // zero such admins nothing is removed: false.
+            if (isAuthTrueCount > 0 && administratorCount <= isAuthTrueCount)
             {
                 return true;
             }
