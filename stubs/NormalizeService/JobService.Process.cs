@@ -30,6 +30,22 @@ namespace NormalizeService
 
         #region Processes
 
+        /// <summary>
+        /// A new installation holds the catalog (SYNCHRONIZE) process, which the console's home
+        /// page shows beside the processes that users add.
+        /// </summary>
+        public static void EnsureCatalogProcess()
+        {
+            JobService jobs = new JobService();
+            if (!jobs.FindJobList().Exists(p => p.JobType == "SYNCHRONIZE"))
+            {
+                CatalogProcess catalog = CatalogProcess.CreateEmpty();
+                catalog.Status = "READY";
+                catalog.ProcessData = torsatra.Common.Util.CommonUtil.JsonSerializer(catalog);
+                jobs.AddJobProcess(catalog);
+            }
+        }
+
         public List<BaseJobProcess> FindJobList()
         {
             return Store.Data.Load<List<BaseJobProcess>>(JobProcessFile).OrderBy(p => p.JobId).ToList();

@@ -40,6 +40,7 @@ namespace NormalizeService
             dir = Path.GetFullPath(dir);
             Store.Data = new Store(dir);
             ConfigurationService.EnsureNormConfig(ldap);
+            JobService.EnsureCatalogProcess();
 
             var props = new Hashtable();
             props["name"] = "tcp";
