@@ -3,9 +3,12 @@
 #   FTP  127.0.0.1:12121  python3-pyftpdlib, user soldera/soldera123, root WORKDIR/ftp   (ftpd.pid)
 #   SFTP 127.0.0.1:12222  openssh-server's sshd, user soldera-sftp/sftp123 (a local account made
 #        here), chrooted to a root-owned folder /run/soldera-sftp.* holding "upload"    (sshd.pid)
+#   PostgreSQL 127.0.0.1:15432  the database server that the console's connection tests reach,
+#        its cluster in /tmp/soldera-pg.* owned by the postgres user (pg.root)
 # sshd refuses a chroot under a world-writable folder such as /tmp, hence /run.
 CMD=${1:?usage: servers.sh start|stop WORKDIR}; WORKDIR=${2:?usage: servers.sh start|stop WORKDIR}
-FTP_PORT=12121; SFTP_PORT=12222; SFTP_USER=soldera-sftp
+FTP_PORT=12121; SFTP_PORT=12222; SFTP_USER=soldera-sftp; PG_PORT=15432
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | tail -1)
 wait_port() { for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; return 1; }
 
 if [ "$CMD" = stop ]; then
@@ -16,6 +19,10 @@ if [ "$CMD" = stop ]; then
     kill -9 "$pid" 2>/dev/null; rm -f "$WORKDIR/$f"
   done
   [ -f "$WORKDIR/sftp.root" ] && rm -rf "$(cat "$WORKDIR/sftp.root")" "$WORKDIR/sftp.root"
+  if [ -f "$WORKDIR/pg.root" ]; then
+    su postgres -s /bin/sh -c "$PGBIN/pg_ctl -D $(cat "$WORKDIR/pg.root")/data -m fast stop" >/dev/null 2>&1
+    rm -rf "$(cat "$WORKDIR/pg.root")" "$WORKDIR/pg.root"
+  fi
   exit 0
 fi
 
@@ -56,5 +63,8 @@ ChrootDirectory $ROOT
 ForceCommand internal-sftp
 EOF
 /usr/sbin/sshd -f "$WORKDIR/sshd_config" -E "$WORKDIR/sshd.log" || exit 1
-wait_port $FTP_PORT && wait_port $SFTP_PORT || exit 1
-echo "ftp on 127.0.0.1:$FTP_PORT, sftp on 127.0.0.1:$SFTP_PORT"
+PG=$(mktemp -d /tmp/soldera-pg.XXXXXX); echo "$PG" >"$WORKDIR/pg.root"; chown postgres "$PG"
+su postgres -s /bin/sh -c "$PGBIN/initdb -D $PG/data -A trust -U postgres >$PG/initdb.log 2>&1 && \
+  $PGBIN/pg_ctl -D $PG/data -o '-h 127.0.0.1 -p $PG_PORT -k $PG' -l $PG/server.log -w start >/dev/null" || exit 1
+wait_port $FTP_PORT && wait_port $SFTP_PORT && wait_port $PG_PORT || exit 1
+echo "ftp on 127.0.0.1:$FTP_PORT, sftp on 127.0.0.1:$SFTP_PORT, postgresql on 127.0.0.1:$PG_PORT"

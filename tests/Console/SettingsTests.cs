@@ -207,13 +207,14 @@ namespace SOLDERA.Tests.Console
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             using (Site site = new Site().SignIn())
             {
-                string source = "{\"DATABASE_TYPE\":\"MySQL\",\"SERVER_NAME\":\"127.0.0.1\",\"PORT\":" + port + "}";
-                Assert.Equal("", Call(site, "TestDBConnection", "jsonBaseDataSource", source));
-                Assert.Equal("", Call(site, "TestNCMConnection", "jsonMssql", "{\"SERVER_NAME\":\"127.0.0.1\\\\SQLEXPRESS," + port + "\"}"));
-                listener.Stop();
-                Assert.StartsWith("Could not connect to 127.0.0.1:" + port, Call(site, "TestDBConnection", "jsonBaseDataSource", source));
+                // The PostgreSQL server that test.sh starts (tests/servers.sh) on 15432.
+                Assert.Equal("", Call(site, "TestDBConnection", "jsonBaseDataSource", "{\"DATABASE_TYPE\":\"Postgres\",\"SERVER_NAME\":\"127.0.0.1\",\"PORT\":15432}"));
+                Assert.Equal("", Call(site, "TestNCMConnection", "jsonMssql", "{\"SERVER_NAME\":\"127.0.0.1\\\\SQLEXPRESS,15432\"}"));
+                string closed = "{\"DATABASE_TYPE\":\"MySQL\",\"SERVER_NAME\":\"127.0.0.1\",\"PORT\":" + port + "}";
+                Assert.StartsWith("Could not connect to 127.0.0.1:" + port, Call(site, "TestDBConnection", "jsonBaseDataSource", closed));
                 Assert.Equal("Data sources of type API have no database server to connect to.", Call(site, "TestDBConnection", "jsonBaseDataSource", "{\"DATABASE_TYPE\":\"API\"}"));
             }
         }
