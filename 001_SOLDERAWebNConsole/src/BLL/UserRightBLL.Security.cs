@@ -230,28 +230,6 @@ namespace SOLDERA.Web.BLL.BLL
 
         #region Directory users and groups
 
-        /// <summary>
-        /// The LDAP settings for searches that add a clause to the user and group filters: a
-        /// filter of one clause, such as "(objectClass=groupOfNames)", is put inside "(&amp;...)"
-        /// so that the clause added before its last parenthesis gives a valid filter.
-        /// </summary>
-        private static LDAPConfig GetSearchConfig()
-        {
-            LDAPConfig config = GetLDAPConfig();
-            config.UserSearchFilter = AndFilter(config.UserSearchFilter);
-            config.AuthoritiesSearchFilter = AndFilter(config.AuthoritiesSearchFilter);
-            return config;
-        }
-
-        private static string AndFilter(string filter)
-        {
-            if (string.IsNullOrWhiteSpace(filter) || filter.StartsWith("(&"))
-            {
-                return filter;
-            }
-            return "(&" + filter + ")";
-        }
-
         private static bool IsAD(LDAPConfig config)
         {
             return config.Type == LDAPType.ActiveDirectory;
@@ -272,7 +250,7 @@ namespace SOLDERA.Web.BLL.BLL
                 new UserRights { MatchName = name, UserType = TypeUser },
                 new UserRights { MatchName = name, UserType = TypeGroup }
             };
-            LDAPConfig config = GetSearchConfig();
+            LDAPConfig config = GetLDAPConfig();
             List<UserRights> missing = IsAD(config)
                 ? LDAPADUtil.PickNonExistingUsers(config, candidates)
                 : LDAPUtil.PickNonExistingUsers(config, candidates);
@@ -381,7 +359,7 @@ namespace SOLDERA.Web.BLL.BLL
 
         private static List<string> FindLDAPUsers(string keyword, int count)
         {
-            LDAPConfig config = GetSearchConfig();
+            LDAPConfig config = GetLDAPConfig();
             return IsAD(config)
                 ? LDAPADUtil.GetLDAPUserLimit(config, count, keyword, 3)
                 : LDAPUtil.GetLDAPUserLimit(config, count, keyword);
@@ -389,7 +367,7 @@ namespace SOLDERA.Web.BLL.BLL
 
         private static List<string> FindLDAPGroups(string keyword, int count)
         {
-            LDAPConfig config = GetSearchConfig();
+            LDAPConfig config = GetLDAPConfig();
             return IsAD(config)
                 ? LDAPADUtil.GetLDAPGroup(config, count, keyword)
                 : LDAPUtil.GetLDAPGroup(config, count, keyword);
