@@ -61,7 +61,7 @@ namespace SOLDERA.Web.Tool
         /// <summary>
         /// The user's directory groups as a JSON list of names, kept in the session. A session
         /// that has none yet (sign-in renews the session) reads them again from the directory, and
-        /// so does every request without a session (ASMX methods have none).
+        /// so does every request without a session (ASMX methods have none), once a request.
         /// </summary>
         public string Groups
         {
@@ -70,7 +70,12 @@ namespace SOLDERA.Web.Tool
                 string groups = GetSessionValue(GroupsKey);
                 if (string.IsNullOrEmpty(groups) && UserName.Length > 0)
                 {
-                    groups = CommonUtil.JsonSerializer(SOLDERA.Web.BLL.BLL.UserRightBLL.GetLDAPGroupForUser(UserName));
+                    groups = _context.Items[GroupsKey] as string;
+                    if (groups == null)
+                    {
+                        groups = CommonUtil.JsonSerializer(SOLDERA.Web.BLL.BLL.UserRightBLL.GetLDAPGroupForUser(UserName));
+                        _context.Items[GroupsKey] = groups;
+                    }
                     SetSessionValue(GroupsKey, groups);
                 }
                 return groups;
