@@ -23,6 +23,15 @@ var Console = {
             try { box.value = JSON.stringify(JSON.parse(text), null, 2); } catch (e) { box.value = text; }
         });
     },
+    // Sends the textarea's JSON to the method as `jsonString` and shows the answer in `statusId`; with
+    // reload, an answer that is JSON is put back in the textarea.
+    ask: function (textareaId, service, method, statusId, reload) {
+        var box = document.getElementById(textareaId), status = document.getElementById(statusId);
+        Console.call(service, method, { jsonString: box.value }, function (text) {
+            status.textContent = method + ": " + text;
+            if (reload) { try { box.value = JSON.stringify(JSON.parse(text), null, 2); } catch (e) { } }
+        }, function (message) { status.textContent = method + " failed: " + message; });
+    },
     // Sends the textarea's JSON as the method's parameter `paramName` and shows the answer in `statusId`.
     save: function (textareaId, service, method, paramName, statusId, extra) {
         var params = extra || {};
