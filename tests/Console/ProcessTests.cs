@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -154,6 +157,71 @@ namespace SOLDERA.Tests.Console
                 Assert.Contains("The process name can&#39;t be empty.", Failure(site, "POService", "AddPOProcess", "jsonString", "{\"JOB_NAME\":\" \"}"));
                 Assert.Contains("must be combined to a process", Failure(site, "DataMashUpService", "AddMashupProcess", "jsonString", "{\"JOB_NAME\":\"m\"}"));
                 Assert.Equal(before, Site.ServiceFile("JobProcess.json"));
+            }
+        }
+
+        [Fact]
+        public void APurchaseOrderWithAFileSourceIsListedOnTheHomePageWithItsFile()
+        {
+            using (Site site = new Site().SignIn())
+            {
+                int po = Add(site, "POService", "CreateNewPOProcess", "AddPOProcess",
+                    p => p["DATASOURCE"]["NETWORK_PATH"] = @"\\files\po\orders.csv", "jobType", "PURCHASE_ORDER");
+                try
+                {
+                    HttpResponseMessage home = site.Get("Admin.aspx");
+                    Assert.Equal(HttpStatusCode.OK, home.StatusCode);
+                    Assert.Contains(@"\\files\po\orders.csv", Site.Text(home));
+                }
+                finally
+                {
+                    Call(site, "CommonService", "DeleteProcess", "jsonString", "{\"JOB_ID\":" + po + "}");
+                }
+            }
+        }
+
+        [Fact]
+        public void TheHomePageLinksEachSourceToItsEditPageWhichLinksTheExtractorConfig()
+        {
+            using (Site site = new Site().SignIn())
+            {
+                int top = Add(site, "NormalizeService", "CreateNewNormalizeProcess", "AddNormalizeProcess", p => { });
+                int source = Add(site, "NormalizeService", "CreateNewNormalizeProcess", "AddNormalizeProcess", p => p["COMBINE_TO"] = top);
+                string home = Site.Text(site.Get("Admin.aspx"));
+                Assert.Contains("/Process/Normalize/EditNormalizeProcess.aspx?jobid=" + top + "&amp;isparent=1\"", home);
+                Assert.Contains("/Process/Normalize/EditNormalizeProcess.aspx?jobid=" + source + "&amp;isparent=0\"", home);
+                string edit = Site.Text(site.Get("Process/Normalize/EditNormalizeProcess.aspx?jobid=" + source + "&isparent=0"));
+                Assert.Contains("'Process/ViewConfig.aspx?filename=' + encodeURIComponent(JSON.parse(document.getElementById('process').value).EXTRACTOR_FILE_NAME", edit);
+                Call(site, "CommonService", "DeleteProcess", "jsonString", "{\"JOB_ID\":" + top + "}");
+            }
+        }
+
+        [Fact]
+        public void ARefusalsOwnMessageReachesThePageScriptsFail()
+        {
+            using (Site site = new Site().SignIn())
+            {
+                // Scripts/console.js under node, its XMLHttpRequest handing on to fetch with the session's cookies.
+                string script = Path.GetTempFileName() + ".js";
+                File.WriteAllText(script, "var window = { webRoot: process.env.SITE };\n"
+                    + "function XMLHttpRequest() { }\n"
+                    + "XMLHttpRequest.prototype.open = function (verb, url) { this.url = url; };\n"
+                    + "XMLHttpRequest.prototype.setRequestHeader = function () { };\n"
+                    + "XMLHttpRequest.prototype.send = function (body) { var xhr = this;\n"
+                    + "  fetch(xhr.url, { method: 'POST', body: body, headers: { 'Content-Type': 'application/x-www-form-urlencoded', Cookie: process.env.COOKIE } })\n"
+                    + "    .then(function (r) { xhr.status = r.status; xhr.statusText = r.statusText; return r.text(); })\n"
+                    + "    .then(function (text) { xhr.responseText = text; xhr.onload(); }); };\n"
+                    + Site.Text(site.Get("Scripts/console.js"))
+                    + "\nConsole.call('POService', 'AddPOProcess', { jsonString: '{\"JOB_NAME\":\" \"}' }, null, function (m) { console.log(m); });\n");
+                var start = new ProcessStartInfo("node", script) { UseShellExecute = false, RedirectStandardOutput = true };
+                start.EnvironmentVariables["SITE"] = Site.Url;
+                start.EnvironmentVariables["COOKIE"] = site.Cookies.GetCookieHeader(new Uri(Site.Url));
+                using (Process node = Process.Start(start))
+                {
+                    Assert.Equal("AddPOProcess: The process name can't be empty.", node.StandardOutput.ReadToEnd().Trim());
+                    node.WaitForExit();
+                }
+                File.Delete(script);
             }
         }
 

@@ -271,5 +271,27 @@ namespace SOLDERA.Tests.Console
                 Assert.Equal((string)info["Version"], (string)JObject.Parse((string)state["FILE_JSON_DATA"])["VERSION"]);
             }
         }
+
+        [Fact]
+        public void TheCatalogPagesSwitchesReachTheDownloadPageAndTheOfflineLink()
+        {
+            using (Site site = new Site().SignIn())
+            {
+                string stored = Call(site, "GetCatalogProcess");
+                JObject catalog = JObject.Parse(stored);
+                catalog["IS_UPDATE_CATALOG"] = 1;
+                catalog["IS_UPDATE_SOFTWARE_ON"] = 1;
+                try
+                {
+                    Call(site, "UpdateCatalogProcess", "jsonProcess", catalog.ToString());
+                    Assert.Contains("catalog updates: true; software updates: true.", Site.Text(site.Get("Catalog/GetTechnopedia.aspx")));
+                    Assert.Contains("groups=CATALOG,SIGN_FINGERPRINT&", Call(site, "ReadOfflineCatalogURL"));
+                }
+                finally
+                {
+                    Call(site, "UpdateCatalogProcess", "jsonProcess", stored);
+                }
+            }
+        }
     }
 }

@@ -146,7 +146,7 @@ namespace SOLDERA.Web.BLL.BLL
             process.JobId = GetNewProcessId();
             process.JobName = SetJobName("Purchase Order");
             process.POToolKey = ConstMgr.JobProcess.PO_TOOL_FILE;
-            process.FileSource = new ZipFileSource { DataBaseType = ConstMgr.JobProcess.DATABASE_TYPE_FILE };
+            process.DataSource = new ZipFileSource { DataBaseType = ConstMgr.JobProcess.DATABASE_TYPE_FILE };
             return process;
         }
 
@@ -358,9 +358,15 @@ namespace SOLDERA.Web.BLL.BLL
             return AddProcess(catalog);
         }
 
+        /// <summary>
+        /// Stores the catalog process, and its update and unmatch switches in the console's
+        /// settings too, where the download page and the catalog downloads read them.
+        /// </summary>
         public static void UpdateCatalogProcess(CatalogProcess catalog)
         {
             UpdateProcess(catalog, ConstMgr.JobProcess.JOB_TYPE_SYNCHRONIZE);
+            ServiceLocator.Instance.ConfigurationService.UpdateConsoleNormConfig(new DataItem().SetData("IS_UPDATE_CATALOG", catalog.IsUpdateCatalog)
+                .SetData("IS_UPDATE_SOFTWARE_ON", catalog.IsUpdateSoftwareOn).SetData("AUTO_SEND_UNMATCH", catalog.IsUploadUnmatch));
         }
 
         /// <summary>

@@ -2,7 +2,7 @@
 // and loads or saves an object's JSON in a textarea through them.
 var Console = {
     // POSTs the parameters to /Services/<service>.asmx/<method>; calls done(text) with the method's
-    // result (the text of the XML answer's root element), or fail(message).
+    // result (the text of the XML answer's root element), or fail(message) with the refusal's message.
     call: function (service, method, params, done, fail) {
         var body = [];
         for (var name in params) { body.push(encodeURIComponent(name) + "=" + encodeURIComponent(params[name])); }
@@ -10,7 +10,13 @@ var Console = {
         xhr.open("POST", (window.webRoot || "/") + "Services/" + service + ".asmx/" + method);
         xhr.setRequestHeader("Content-Type", "application/x-www-form-urlencoded");
         xhr.onload = function () {
-            if (xhr.status !== 200) { (fail || alert)(method + ": " + xhr.status + " " + xhr.statusText); return; }
+            if (xhr.status !== 200) {
+                // A refusal's own message: the answer's first line, the exception text without its type.
+                var message = xhr.responseText.split("\n")[0].replace(/^[\w.]+Exception: /, "").replace(/&(#\d+|lt|gt|quot|amp);/g, function (m, e) {
+                    return e.charAt(0) === "#" ? String.fromCharCode(e.substring(1)) : { lt: "<", gt: ">", quot: "\"", amp: "&" }[e];
+                });
+                (fail || alert)(method + ": " + (message || xhr.status + " " + xhr.statusText)); return;
+            }
             var root = xhr.responseXML && xhr.responseXML.documentElement;
             if (done) { done(root ? root.textContent : xhr.responseText); }
         };

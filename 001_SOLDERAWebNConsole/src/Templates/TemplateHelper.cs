@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
+using torsatra.Common.Const;
 
 namespace SOLDERA.Web.Templates
 {
@@ -13,6 +15,16 @@ namespace SOLDERA.Web.Templates
         private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
             StringEscapeHandling = StringEscapeHandling.EscapeHtml
+        };
+
+        /// <summary>The edit page of each process type, from the web root.</summary>
+        private static readonly Dictionary<string, string> EditPages = new Dictionary<string, string>
+        {
+            { ConstMgr.JobProcess.JOB_TYPE_NORMALIZE, "Process/Normalize/EditNormalizeProcess.aspx" },
+            { ConstMgr.JobProcess.JOB_TYPE_NCM, "Process/NCM/EditNCMProcess.aspx" },
+            { ConstMgr.JobProcess.JOB_TYPE_PO, "Process/PurchaseOrder/EditPOProcess.aspx" },
+            { ConstMgr.JobProcess.JOB_TYPE_MASHUP, "Process/DataMashup/EditMashupProcess.aspx" },
+            { ConstMgr.JobProcess.JOB_TYPE_FP, "Process/FingerPrints/EditFingerPrintsProcess.aspx" }
         };
 
         /// <summary>
@@ -40,6 +52,16 @@ namespace SOLDERA.Web.Templates
         {
             object value = args != null && args.Length > 0 ? args[0] : null;
             return JsonConvert.SerializeObject(value, JsonSettings);
+        }
+
+        /// <summary>
+        /// {{EditPage type}}: the edit page of a process type (JOB_TYPE), from the web root; "" for a
+        /// type that has none.
+        /// </summary>
+        public static string EditPage(object[] args)
+        {
+            string page;
+            return args != null && args.Length > 0 && EditPages.TryGetValue(Convert.ToString(args[0]), out page) ? page : "";
         }
     }
 }
