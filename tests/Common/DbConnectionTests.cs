@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using torsatra.Common.DTO.Jober.DataSource;
 using torsatra.Common.Model;
 using torsatra.Common.Util;
@@ -9,11 +10,11 @@ namespace SOLDERA.Tests.Common
     public class DbConnectionTests
     {
         [Theory]
-        [InlineData(0, "Data Source=db1;Initial Catalog=SALES;User Id=SA;Password=p@ss;", "SA", "p@ss")]
+        [InlineData(0, "Data Source=db1;Initial Catalog=SALES;User Id=SA;Password=\"P@s;s\";", "SA", "P@s;s")]
         [InlineData(1, "Data Source=db1;Initial Catalog=SALES;Integrated Security=True;", "DOM\\SVC", "w1n")]
         public void TurnsSqlServerSettingsIntoAConnectString(short windowsAuth, string expected, string user, string password)
         {
-            var source = new DataSourceMSSQL { ServerName = "db1", CatalogName = "sales ", WindowAuth = windowsAuth, UserName = "sa", UserPassword = "p@ss", WindowsUserName = "dom\\svc", WindowsUserPassword = "w1n" };
+            var source = new DataSourceMSSQL { ServerName = "db1", CatalogName = "sales ", WindowAuth = windowsAuth, UserName = "sa", UserPassword = "P@s;s", WindowsUserName = "dom\\svc", WindowsUserPassword = "w1n" };
             var db = (DBConnectionSQLServer)DBConnectionBase.CreateNew(source.CreateDACConnection());
             Assert.Equal(windowsAuth == 1, db.WindowsAuthentication);
             Assert.False(db.UseCurrentUser);
@@ -24,6 +25,7 @@ namespace SOLDERA.Tests.Common
             Connection conn = DBConnectionBase.ToConnection(db);
             Assert.Equal(windowsAuth == 1, conn.Impersonate);
             Assert.Equal(expected, StringUtil.GetMSSqlServerConnectString(conn.Settings));
+            Assert.Equal(windowsAuth == 1 ? "" : "P@s;s", new System.Data.SqlClient.SqlConnectionStringBuilder(expected).Password);
             Assert.True(db.Equals(DBConnectionBase.CreateNew(conn)));
         }
 
@@ -32,14 +34,16 @@ namespace SOLDERA.Tests.Common
         [InlineData(1, "(SERVICE_NAME=orcl.local)")]
         public void TurnsOracleSettingsIntoAConnectString(short useServiceName, string connectData)
         {
-            var source = new DataSourceOracle { ServerName = "ora1", Port = 1522, SID = "ORCL", ServiceName = "orcl.local", UseServiceName = useServiceName, UserName = "scott", UserPassword = "tiger" };
+            var source = new DataSourceOracle { ServerName = "ora1", Port = 1522, SID = "ORCL", ServiceName = "orcl.local", UseServiceName = useServiceName, UserName = "scott", UserPassword = "ti;ger" };
             var db = (DBConnectionOracle)DBConnectionBase.CreateNew(source.CreateDACConnection());
             Assert.Equal(useServiceName == 0, db.IsSID);
             Assert.Equal("SCOTT", DBConnectionBase.GetDatabaseName(db));
 
             Connection conn = DBConnectionBase.ToConnection(db);
-            Assert.Equal("Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST=ora1)(PORT=1522))(CONNECT_DATA=" + connectData + "));User Id=SCOTT;Password=tiger;",
-                StringUtil.GetOracleConnectString(conn.Settings));
+            string connectString = StringUtil.GetOracleConnectString(conn.Settings);
+            Assert.Equal("Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST=ora1)(PORT=1522))(CONNECT_DATA=" + connectData + "));User Id=SCOTT;Password=\"ti;ger\";",
+                connectString);
+            Assert.Equal("ti;ger", new DbConnectionStringBuilder { ConnectionString = connectString }["Password"]);
             var copy = (DBConnectionOracle)DBConnectionBase.CreateNew(conn);
             Assert.True(db.Equals(copy));
             copy.Port = 1521;

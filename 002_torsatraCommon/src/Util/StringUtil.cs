@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Text;
 
 namespace torsatra.Common.Util
@@ -11,7 +12,8 @@ namespace torsatra.Common.Util
     {
         /// <summary>
         /// Oracle: HOST, PORT and the SID or SERVICE_NAME entry make the Data Source descriptor;
-        /// every other entry (User Id, Password...) is appended as key=value.
+        /// every other entry (User Id, Password...) is appended as key=value;, the value quoted as the
+        /// framework quotes it where it holds ';', quotes or spaces at its ends.
         /// </summary>
         public static string GetOracleConnectString(Dictionary<string, string> parts)
         {
@@ -26,7 +28,7 @@ namespace torsatra.Common.Util
                 if (key == "SID" || key == "SERVICE_NAME")
                     connectData.AppendFormat("({0}={1})", key, part.Value);
                 else
-                    rest.AppendFormat("{0}={1};", part.Key, part.Value);
+                    AppendPair(rest, part.Key, part.Value);
             }
             return string.Format("Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={0})(PORT={1}))(CONNECT_DATA={2}));{3}",
                 host, string.IsNullOrEmpty(port) ? "1521" : port, connectData, rest);
@@ -34,7 +36,8 @@ namespace torsatra.Common.Util
 
         /// <summary>
         /// SQL Server: PORT joins the Data Source as "host,port" unless the source names an
-        /// instance (host\instance) or the port is empty or 0; other entries go as key=value.
+        /// instance (host\instance) or the port is empty or 0; other entries go as key=value;, quoted
+        /// as in GetOracleConnectString.
         /// </summary>
         public static string GetMSSqlServerConnectString(Dictionary<string, string> parts)
         {
@@ -44,11 +47,12 @@ namespace torsatra.Common.Util
             {
                 source += "," + port;
             }
-            StringBuilder result = new StringBuilder("Data Source=" + source + ";");
+            StringBuilder result = new StringBuilder();
+            AppendPair(result, "Data Source", source);
             foreach (KeyValuePair<string, string> part in parts)
             {
                 if (part.Key == "Data Source" || part.Key == "PORT") continue;
-                result.AppendFormat("{0}={1};", part.Key, part.Value);
+                AppendPair(result, part.Key, part.Value);
             }
             return result.ToString();
         }
@@ -79,6 +83,12 @@ namespace torsatra.Common.Util
             }
             isLocal = domain == "." || domain.Length == 0 || string.Equals(domain, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
             if (isLocal) domain = Environment.MachineName;
+        }
+
+        private static void AppendPair(StringBuilder builder, string key, string value)
+        {
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, key, value);
+            builder.Append(';');
         }
 
         private static string Get(Dictionary<string, string> parts, string key)
