@@ -202,7 +202,7 @@ namespace SOLDERA.Tests.Console
             using (Site site = new Site().SignIn())
             {
                 // Scripts/console.js under node, its XMLHttpRequest handing on to fetch with the session's cookies.
-                string script = Path.GetTempFileName() + ".js";
+                string script = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".js");
                 File.WriteAllText(script, "var window = { webRoot: process.env.SITE };\n"
                     + "function XMLHttpRequest() { }\n"
                     + "XMLHttpRequest.prototype.open = function (verb, url) { this.url = url; };\n"
