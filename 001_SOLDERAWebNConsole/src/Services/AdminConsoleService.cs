@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -32,7 +33,7 @@ namespace SOLDERA.Web.NConsole.Services
         private void InvokeJsonResponse(HttpContext httpContext,object serObject)
         {
             string jsonCallback = httpContext.Request["jsoncallback"];
-            if (!string.IsNullOrEmpty(jsonCallback))
+            if (!string.IsNullOrEmpty(jsonCallback) && Regex.IsMatch(jsonCallback, @"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$"))
             {
                 string strJsonResult = jsonCallback + "(" + CommonUtil.JsonSerializer(serObject) + ")";
                 httpContext.Response.Write(strJsonResult);
@@ -298,6 +299,9 @@ namespace SOLDERA.Web.NConsole.Services
             string json = serializer.Serialize(licenseConfig);
 
             Context.Response.Write(json);
+            Context.Response.Flush();
+            Context.Response.SuppressContent = true;
+            Context.ApplicationInstance.CompleteRequest();
         }
 
         [WebMethod(Description = "string GetAuthenticationConfig()")]
@@ -548,8 +552,13 @@ namespace SOLDERA.Web.NConsole.Services
             SOLDERALogger.WEB.DebugFormat("The BI_CONFIG_NORMALIZE_BI_SERVER_URL value is [{0}]", cfg.BIServerUrl);
             if (!string.IsNullOrWhiteSpace(cfg.BIServerUrl))
             {
+                string biHost = cfg.BIServerUrl.Trim();
+                int colonIndex = biHost.LastIndexOf(':');
+                if (colonIndex > 0 && biHost.IndexOf(':') == colonIndex)
+                    biHost = biHost.Substring(0, colonIndex);
                 validRequestList.Add(cfg.BIServerUrl);  // Such as, the address is hostname
-                GetIPByHostname(cfg.BIServerUrl, ref validRequestList); // The IP is from parsing WebService url
+                validRequestList.Add(biHost);
+                GetIPByHostname(biHost, ref validRequestList); // The IP is from parsing WebService url
             }
 
             SOLDERALogger.WEB.InfoFormat("The valid request IP: [{0}]", string.Join(",", validRequestList));
