@@ -11,6 +11,7 @@ using torsatra.Common.DTO.Jober.Config;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.Text;
+using System.Text.RegularExpressions;
 using torsatra.Common.Util;
 using System.Web.Security;
 using torsatra.Common.Const;
@@ -43,7 +44,7 @@ namespace SOLDERA.Web.NConsole.Services {
 
         private void InvokeJsonResponse(HttpContext httpContext, Object serObject) {
             string jsoncallback = httpContext.Request["jsoncallback"];
-            if (!string.IsNullOrEmpty(jsoncallback)) {
+            if (!string.IsNullOrEmpty(jsoncallback) && Regex.IsMatch(jsoncallback, @"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$")) {
                 string jsonSring = jsoncallback + "(" + CommonUtil.JsonSerializer(serObject) + ")";
                 httpContext.Response.Write(jsonSring);
                 httpContext.Response.End();
@@ -363,9 +364,9 @@ namespace SOLDERA.Web.NConsole.Services {
 
         [WebMethod(Description = "string FindJsonActivityList(int limit)")]
         public string FindJsonActivityList(int limit) {
-            string json = JobBLL.FindJsonActivityList(limit);
+            string json = CommonUtil.EncryptJsonPassword(JobBLL.FindJsonActivityList(limit));
             InvokeJsonResponse(HttpContext.Current, json);
-            return CommonUtil.EncryptJsonPassword(json);
+            return json;
         }
 
         [WebMethod(Description = "string FindJsonFlowLog(string nodeId)")]
