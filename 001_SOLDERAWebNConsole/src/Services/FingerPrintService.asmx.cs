@@ -166,6 +166,10 @@ namespace SOLDERA.Web.NConsole.Services
         [WebMethod(Description = "string GetLocationInfo()")]
         public string GetLocationInfo(string jsonString)
         {
+            if (IsNormalizeReadOnly())
+            {
+                return Resource_en.NoAuth;
+            }
             string baseDirectory = Server.MapPath("~/FingerPrint/");
             FingerPrintBLL.UpdateFingerprintConfiguration(jsonString);
             FingerPrintBLL.CopyPackageToWebServer(jsonString, baseDirectory);
