@@ -76,7 +76,7 @@ namespace SOLDERA.Web.NConsole.ashx
             }
             catch (Exception ex)
             {
-                context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + ex + "}");
+                context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + CommonUtil.JsonSerializer(ex.ToString()) + "}");
                 SOLDERALogger.WEB.Error(GetType(), ex);
             }
             finally
