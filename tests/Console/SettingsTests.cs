@@ -155,7 +155,7 @@ namespace SOLDERA.Tests.Console
                 Assert.Equal("ABC", File.ReadAllText(((string)whole["filepath"]).Replace('\\', '/')));
 
                 // The raw body is named by qqfile; without a name there is no file to write.
-                Assert.Contains("\"success\":false", Site.Text(site.Post("ashx/UploadFile.ashx")));
+                Assert.False((bool)JObject.Parse(Site.Text(site.Post("ashx/UploadFile.ashx")))["success"]);
 
                 string path = null;
                 foreach (string chunk in new[] { "0", "1" })

@@ -49,7 +49,7 @@ namespace SOLDERA.Web.NConsole.ashx
                 }
                 catch (Exception ex)
                 {
-                    context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + ex + "}");
+                    context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + CommonUtil.JsonSerializer(ex.ToString()) + "}");
                     SOLDERALogger.WEB.Error(GetType(), ex);
                 }
             }
@@ -100,7 +100,7 @@ namespace SOLDERA.Web.NConsole.ashx
                 }
                 catch (Exception ex)
                 {
-                    context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + ex + "}");
+                    context.Response.Write("{\"success\":false,\"status\" : \"failed\",\"msg\":" + CommonUtil.JsonSerializer(ex.ToString()) + "}");
                     SOLDERALogger.WEB.Error(GetType(), ex);
                 }
             }
