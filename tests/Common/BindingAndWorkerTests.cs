@@ -40,12 +40,12 @@ namespace SOLDERA.Tests.Common
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void AnUnknownTypeFailsUnlessIgnoredAndThenEndsTheBindings(bool ignore)
+        public void AnUnknownTypeFailsUnlessIgnoredAndThenOnlyItsBindingIsSkipped(bool ignore)
         {
             string file = Bindings(Bind("NoSuchStore"), Bind("FtpReportStore", "remote"));
             Exception error = Record.Exception(() => NinjectContext.Init(file, ignore));
             Assert.Equal(ignore, error == null);
-            if (ignore) Assert.Null(NinjectContext.Instance.TryGet<IReportStore>("remote"));
+            if (ignore) Assert.NotNull(NinjectContext.Instance.TryGet<IReportStore>("remote"));
             Assert.ThrowsAny<Exception>(() => NinjectContext.Init(Bindings("<bind service=\"x\"/>")));
         }
     }

@@ -122,9 +122,8 @@ namespace torsatra.Common.Configuration
                 mainType = Type.GetType(node.Service);
                 if (mainType == null)
                 {
-                    // With IgnoreTypeErr set, the first unresolved type ends Load, and every
-                    // binding after it is skipped, not just the bad one.
-                    if (IgnoreTypeErr) { return; }
+                    // With IgnoreTypeErr set, an unresolved type skips only that binding.
+                    if (IgnoreTypeErr) { continue; }
 
                     throw new Exception(string.Format("type not found:{0}", node.Service));
                 }
@@ -132,7 +131,7 @@ namespace torsatra.Common.Configuration
                 toType = Type.GetType(node.ToClass);
                 if (toType == null)
                 {
-                    if (IgnoreTypeErr) { return; }
+                    if (IgnoreTypeErr) { continue; }
 
                     throw new Exception(string.Format("type not found:{0}", node.ToClass));
                 }
