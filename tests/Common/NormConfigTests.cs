@@ -33,6 +33,7 @@ namespace SOLDERA.Tests.Common
             Assert.Equal("svc-pass", loaded.Instance.ServicePassword);
             Assert.Equal(8, loaded.Instance.ParallelCount);
             Assert.Equal(new[] { ",", ";" }, loaded.Instance.Normalize.Delimiters);
+            Assert.True(loaded.Instance.NormalizeConsole.ContainsKey("AUTO_DELETE_UNMATCH"));
         }
     }
 }

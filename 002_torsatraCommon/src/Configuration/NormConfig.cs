@@ -201,9 +201,15 @@ namespace torsatra.Common.Configuration
         {
             XmlSerializer StringSerializer = new XmlSerializer(typeof(string));
             XmlSerializer ObjectSerializer = new XmlSerializer(typeof(string));
-            // An empty element leaves the collection unchanged; otherwise key and value elements
+            // An empty element is skipped and gains only the default settings; otherwise key and value elements
             // are read in pairs until the closing tag.
-            if (reader.IsEmptyElement || !reader.Read())
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                AddNewNodes();
+                return;
+            }
+            if (!reader.Read())
                 return;
             while (reader.NodeType != XmlNodeType.EndElement)
             {
