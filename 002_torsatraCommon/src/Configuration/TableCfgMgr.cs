@@ -214,10 +214,10 @@ namespace torsatra.Common.Configuration
                     ftFormatter.DelimiterArr = psCfg.Delimiters.ToArray();
                     ftFormatter.UseTextFieldParser = true;
                     // A quoted header can span physical lines; lines are joined with a space until
-                    // the header ends with the qualifier or the file runs out.
+                    // the header's qualifiers are closed or the file runs out.
                     if (ftFormatter.UseTextQualifier)
                     {
-                        while (!csvHeader.EndsWith(ftFormatter.TextQualifier))
+                        while (csvHeader.Split(new[] { ftFormatter.TextQualifier }, StringSplitOptions.None).Length % 2 == 0)
                         {
                             string subString = sr.ReadLine();
                             if (subString == null)
@@ -289,7 +289,7 @@ namespace torsatra.Common.Configuration
                         SOLDERALog.SOLDERALogger.DEFAULT.DebugFormat("SKU No.={0}",csvFirstDict.ContainsKey("SKU No."));
                         SOLDERALog.SOLDERALogger.DEFAULT.DebugFormat("Source/Reseller={0}", csvFirstDict.ContainsKey("Source/Reseller"));
                         //判断有没有SKU，有就检查指定字段中是否有reseller，如没有有则这里创建补制为空的字段
-                        if (csvFirstDict.ContainsKey("SKU_No"))
+                        if (csvFirstDict.ContainsKey("SKU_No") || csvFirstDict.ContainsKey(ReplaceDBDenyChar("SKU No.")))
                         {
                             if (!csvFirstDict.ContainsKey("Reseller") &&
                                 !keyUsedDict.ContainsKey(ReplaceDBDenyChar("Reseller"))
