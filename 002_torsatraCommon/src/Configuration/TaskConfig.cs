@@ -40,8 +40,8 @@ namespace torsatra.Common.Configuration {
             using (StreamReader tr = new StreamReader(path)) {
                 string curContext = tr.ReadToEnd();
                 if (!string.Equals(_lastContext, curContext)) {
+                    _taskConfigInstance = LoadXmlString(curContext);
                     _lastContext = curContext;
-                    _taskConfigInstance = LoadXmlString(_lastContext);
                 }
             }
             return _taskConfigInstance;
