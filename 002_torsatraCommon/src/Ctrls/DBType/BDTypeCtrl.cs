@@ -11,6 +11,7 @@ namespace torsatra.Common.Ctrls.DBType
     public abstract class BDTypeCtrl : UserControl
     {
         protected IDbConnection _connection;
+        protected string _cachedConnectionString;
         protected ErrorProvider errorProvider1;
 
         protected BDTypeCtrl()

@@ -169,10 +169,12 @@ namespace torsatra.Common.Ctrls.DBType
         public override IDbConnection GetConnection()
 		{
 			string strConn = GetConnectionString();
-            // The connection is created once and cached. Later changes to the fields do not reach
-            // a connection that already exists.
-            if (_connection == null)
+            // The connection is cached and created again when the connection string changes.
+            if (_connection == null || strConn != _cachedConnectionString)
+            {
                 _connection = new OracleConnection(strConn);
+                _cachedConnectionString = strConn;
+            }
             return _connection;
 		}
 
@@ -183,9 +185,9 @@ namespace torsatra.Common.Ctrls.DBType
         public override string Test()
         {
             string msg = string.Empty;
-            // Disposing here also disposes the cached _connection field, yet GetConnection keeps
-            // returning that same disposed object.
-            using (IDbConnection _connection = GetConnection())
+            // A separate connection is opened and disposed here, so the cached _connection field
+            // is left untouched.
+            using (IDbConnection _connection = new OracleConnection(GetConnectionString()))
             {
                 try
                 {
