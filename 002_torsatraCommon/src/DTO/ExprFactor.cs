@@ -70,10 +70,9 @@ namespace torsatra.Common.DTO
 
         public void SetParamValue<T>(string name,T value)
         {
-            // Stored under the lower-cased name, while IsContainsParam and GetParamValue<T> look
-            // up through the key converter; with the identity converter, a name with capitals is
-            // stored but not found.
-            _paramValByName[name.ToLower()] = value;
+            // Stored under the name passed through the key converter, the same key that
+            // IsContainsParam and GetParamValue<T> look up.
+            _paramValByName[_keyConverter(name)] = value;
         }
 
         // 清除所有变量值
