@@ -225,13 +225,13 @@ namespace torsatra.Common.DTO
             if (context == null)
             {
                 // Caller formats come first, then the built-in ones. With args ("D",
-                // "\"dd.MM.yyyy\"") the list is the quoted caller string followed by yyyyMMdd,
-                // yyyy-MM-dd and yyyy/M/d. Quotes are not trimmed here, unlike ChkIsDate.
+                // "\"dd.MM.yyyy\"") the list is dd.MM.yyyy followed by yyyyMMdd,
+                // yyyy-MM-dd and yyyy/M/d. Quotes are trimmed here, as in ChkIsDate.
                 context = new ParseDateContext
                 {
                     CultureInfo = null,
                     DateTimeStyles = System.Globalization.DateTimeStyles.None,
-                    Formats = (args.Length < 2 ? new string[] { } : args.Skip(1).Cast<string>()).Concat(new string[] { "yyyyMMdd", "yyyy-MM-dd", "yyyy/M/d" }).ToArray(),
+                    Formats = (args.Length < 2 ? new string[] { } : args.Skip(1).Cast<string>()).Select(format => format.Trim('\"')).Concat(new string[] { "yyyyMMdd", "yyyy-MM-dd", "yyyy/M/d" }).ToArray(),
                 };
                 setContext(context);
             }
@@ -847,7 +847,7 @@ namespace torsatra.Common.DTO
                 {
                     CultureInfo = null,
                     DateTimeStyles = System.Globalization.DateTimeStyles.None,
-                    Formats = (args.Length < 2 ? new string[] { } : args.Skip(4).Cast<string>()).Select(name => name.Trim('\"')).Concat(new string[] { "yyyy-MM-dd hh:MM:ss", "yyyy-MM-dd", "yyyyMMdd", "yyyy/M/d" }).ToArray(),
+                    Formats = (args.Length < 2 ? new string[] { } : args.Skip(4).Cast<string>()).Select(format => format.Trim('\"')).Concat(new string[] { "yyyy-MM-dd hh:MM:ss", "yyyy-MM-dd", "yyyyMMdd", "yyyy/M/d" }).ToArray(),
                 };
                 setContext(context);
             }
