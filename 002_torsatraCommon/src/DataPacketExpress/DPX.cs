@@ -474,7 +474,10 @@ namespace torsatra.Common.DataPacketExpress
                 ulong destLen = (uint)contentOriginalLengthInt;
                 byte[] dest = new byte[destLen];
 
-                Uncompress(ref dest, ref destLen, source, sourceLen);
+                if (Uncompress(ref dest, ref destLen, source, sourceLen) != 0)
+                {
+                    throw new ArgumentException("Bad data packet!");
+                }
 
                 contentBuffer = dest;
                 // The content length is taken from destLen as rewritten by uncompress, so a
