@@ -75,7 +75,7 @@ namespace torsatra.Common.Helper
             } while (sw.Elapsed.Duration().TotalMilliseconds < timeout);
             sw.Stop();
 
-            if (!isSuccess)
+            if (!isSuccess && !IsServiceRunning(server, username, password, isWindowsAuth, serviceName, timeout))
             {
                 throw new Exception(String.Format(Resource.StartServiceTimeout, server, serviceName));
             }
@@ -119,7 +119,7 @@ namespace torsatra.Common.Helper
             } while (sw.Elapsed.Duration().TotalMilliseconds < timeout);
             sw.Stop();
 
-            if (!isSuccess)
+            if (!isSuccess && !IsServiceStopped(server, username, password, isWindowsAuth, serviceName, timeout))
             {
                 throw new Exception(String.Format(Resource.ServiceHelperRestartServiceTimeout, server, serviceName));
             }
