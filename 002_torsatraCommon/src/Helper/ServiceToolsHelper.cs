@@ -64,14 +64,15 @@ namespace torsatra.Common.Helper
                 cmd = commandLine;
                 process.StandardInput.WriteLine(cmd);
                 process.StandardInput.WriteLine("exit");
-                // Standard error is read to the end before standard output. A child that fills the
-                // output pipe first can block both processes.
+                // Standard output is read in the background while standard error is read to the end,
+                // so neither pipe can fill up and block the child.
+                System.Threading.Tasks.Task<string> outputTask = process.StandardOutput.ReadToEndAsync();
                 errorMsg = process.StandardError.ReadToEnd();
                 if (!string.IsNullOrEmpty(errorMsg))
                 {
                     SOLDERALogger.DEFAULT.Info(errorMsg);
                 }
-                outputMsg = process.StandardOutput.ReadToEnd();
+                outputMsg = outputTask.Result;
                 if (!string.IsNullOrEmpty(outputMsg))
                 {
                     SOLDERALogger.DEFAULT.Info(outputMsg);
