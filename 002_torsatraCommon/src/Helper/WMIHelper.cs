@@ -278,7 +278,7 @@ namespace torsatra.Common.Helper
             connectionScope.Options.Context.Add("__ProviderArchitecture", 32);
             connectionScope.Options.Context.Add("__RequiredArchitecture", true);
 
-            ManagementBaseObject exitValue = manageClass.InvokeMethod(getMethodName, inParam, null);
+            ManagementBaseObject exitValue = manageClass.InvokeMethod(getMethodName, inParam, new InvokeMethodOptions(connectionScope.Options.Context, ManagementOptions.InfiniteTimeout));
             result = GetPropertyValue(exitValue, valueType);
 
             if (string.IsNullOrWhiteSpace(result))
@@ -303,7 +303,7 @@ namespace torsatra.Common.Helper
             connectionScope.Options.Context.Add("__ProviderArchitecture", 64);
             connectionScope.Options.Context.Add("__RequiredArchitecture", true);
 
-            ManagementBaseObject exitValue = manageClass.InvokeMethod(getMethodName, inParam, null);
+            ManagementBaseObject exitValue = manageClass.InvokeMethod(getMethodName, inParam, new InvokeMethodOptions(connectionScope.Options.Context, ManagementOptions.InfiniteTimeout));
             string result = GetPropertyValue(exitValue, valueType);
             if (string.IsNullOrWhiteSpace(result))
             {
@@ -344,7 +344,7 @@ namespace torsatra.Common.Helper
                         if (objUvalue != null)
                         {
                             // A DWORD comes back as decimal text, for example 0x10 gives "16".
-                            result = objUvalue.ToString();
+                            result = objUvalue is byte[] ? BitConverter.ToString((byte[])objUvalue) : objUvalue.ToString();
                         }
                         else
                         {
@@ -356,7 +356,7 @@ namespace torsatra.Common.Helper
                         object objSvalue = exitValue.Properties["sValue"].Value;
                         if (objSvalue != null)
                         {
-                            result = objSvalue.ToString();
+                            result = objSvalue is string[] ? string.Join(";", (string[])objSvalue) : objSvalue.ToString();
                         }
                         else
                         {
@@ -380,7 +380,7 @@ namespace torsatra.Common.Helper
         public static string GetValue(string serverName, string userName, string password, bool isWindowsAuth, BaseKey baseKey, string key, string valueName, ValueType valueType)
         {
             ManagementScope connectionScope = Connect(userName, password, serverName, isWindowsAuth);
-            return GetValue(connectionScope, BaseKey.HKEY_LOCAL_MACHINE, key, valueName, ValueType.STRING);
+            return GetValue(connectionScope, baseKey, key, valueName, valueType);
         }
 
         public static void RemoveWMIInstance(SCCMServer server, string wmiPath, string wmiClass, Dictionary<string, string> wmiCondition)
