@@ -155,7 +155,7 @@ namespace torsatra.Common.Helper
             }
             try
             {
-                result = exitValue["sValue"].ToString();
+                result = ValueToString(exitValue["sValue"]);
             }
             catch
             {
@@ -175,16 +175,16 @@ namespace torsatra.Common.Helper
                         }
                         else
                         {
-                            connectionScope.Options.Context.Add("__ProviderArchitecture", 64);
+                            connectionScope.Options.Context.Add("__ProviderArchitecture", bit ? 64 : 32);
                         }
                     }
                     else
                     {
-                        connectionScope.Options.Context.Add("__ProviderArchitecture", 64);
+                        connectionScope.Options.Context.Add("__ProviderArchitecture", bit ? 64 : 32);
                     }
 
                     connectionScope.Options.Context.Add("__RequiredArchitecture", true);
-                    result = exitValue["uValue"].ToString();
+                    result = ValueToString(exitValue["uValue"]);
 
                 }
                 catch (ManagementException e)
@@ -195,6 +195,17 @@ namespace torsatra.Common.Helper
 
 
             return result;
+        }
+
+        private static string ValueToString(object value)
+        {
+            Array array = value as Array;
+            if (array == null)
+                return value.ToString();
+            string[] items = new string[array.Length];
+            for (int i = 0; i < array.Length; i++)
+                items[i] = Convert.ToString(array.GetValue(i));
+            return string.Join(",", items);
         }
 
         public static string ConvertGetValueType(ValueType entry)
