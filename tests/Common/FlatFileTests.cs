@@ -72,8 +72,10 @@ namespace SOLDERA.Tests.Common
         [Fact]
         public void ReaderJoinsAQuotedCellOverLinesAndSkipsEmptyRows()
         {
-            var reader = new FTReader(new StringReader("\"\",\"\"\n\"a\nb\",\"c\"\n"), Format(",", "\""));
+            var reader = new FTReader(new StringReader("\"\",\"\"\n\"a\nb\",\"c\"\n\"d\",e\nf,g\n"), Format(",", "\""));
             Assert.Equal(new[] { "a b", "c" }, Cells(reader.ReadRow()));
+            Assert.Equal(new[] { "d", "e" }, Cells(reader.ReadRow()));
+            Assert.Equal(new[] { "f", "g" }, Cells(reader.ReadRow()));
             Assert.Null(reader.ReadRow());
         }
 

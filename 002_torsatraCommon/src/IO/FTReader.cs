@@ -103,10 +103,10 @@ namespace torsatra.Common.IO
                     }
                     if (m_ftFormatter.UseTextQualifier)
                     {
-                        // A line that does not end with the qualifier is joined with the next
-                        // line, with a space in place of the line break, until it does or input
+                        // A line with an unclosed qualifier is joined with the next line, with a
+                        // space in place of the line break, until the qualifier is closed or input
                         // ends.
-                        while (!line.EndsWith(m_ftFormatter.TextQualifier))
+                        while (line.Split(new[] { m_ftFormatter.TextQualifier }, StringSplitOptions.None).Length % 2 == 0)
                         {
                             var tmp = m_textReader.ReadLine();
                             if (tmp == null) break;//文件结束则直接退出
