@@ -54,6 +54,18 @@ namespace torsatra.Common.Model
 
                     fieldCopies[index].SetValue(obj, clone.Clone());
                 }
+                else if (field.GetValue(this) is System.Collections.IDictionary)
+                {
+                    System.Collections.IDictionary sourceDict = (System.Collections.IDictionary)field.GetValue(this);
+                    System.Collections.IDictionary copyDict = (System.Collections.IDictionary)Activator.CreateInstance(sourceDict.GetType());
+
+                    foreach (System.Collections.DictionaryEntry entry in sourceDict)
+                    {
+                        copyDict[entry.Key] = entry.Value;
+                    }
+
+                    fieldCopies[index].SetValue(obj, copyDict);
+                }
                 else
                 {
                     fieldCopies[index].SetValue(obj, field.GetValue(this));
