@@ -72,9 +72,9 @@ namespace torsatra.Common.Model
         {
             get
             {
-                // Catalog is upper-cased and trimmed both on set and on get, so reading a value
-                // never set throws when the stored value is null.
-                return GetDictVal<string>("Catalog").ToUpper().Trim();
+                // Catalog is upper-cased and trimmed both on set and on get; a value never set
+                // reads as null.
+                return GetDictVal<string>("Catalog")?.ToUpper().Trim();
             }
             set
             {
@@ -110,7 +110,7 @@ namespace torsatra.Common.Model
         {
             get
             {
-                return GetDictVal<string>("ConnectAsUser").ToUpper().Trim();
+                return GetDictVal<string>("ConnectAsUser")?.ToUpper().Trim();
             }
             set
             {
