@@ -323,9 +323,9 @@ namespace torsatra.Common.Model
         { 
             for (int i = 0; i < dataList.Count; i++)
             {
-                // Throws NullReferenceException if a stored value is null. Only the first match is
+                // Null stored values are compared safely. Only the first match is
                 // returned.
-                if (this[i].Value.Equals(value))
+                if (Object.Equals(this[i].Value, value))
                 {
                     return GetObjTranNull<string>(this[i].Key);
                 }
@@ -360,12 +360,12 @@ namespace torsatra.Common.Model
                 // Inserting a key that already exists moves it to the new index. Removing the old
                 // entry afterwards can shift the new entry down by one.
                 sD = (SandData)dataHash[item.Key.ToLower()];
-                dataHash[item.Key.ToLower()] = item;
                 // Inserting at Count, which would append, is refused. Only existing positions are
                 // accepted.
                 if (index < dataList.Count)
                 {
                     dataList.Insert(index, item);
+                    dataHash[item.Key.ToLower()] = item;
                     if (sD != null)
                         dataList.Remove(sD);
                 }
