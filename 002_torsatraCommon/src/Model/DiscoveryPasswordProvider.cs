@@ -131,9 +131,10 @@ namespace torsatra.Common.Model
                 }
                 catch (Exception e)
                 {
-                    // If deserializing fails, an empty list is returned and the read time still
-                    // moves forward, so the bad file is not retried until it is written again.
+                    // If deserializing fails, the keys already in memory are kept and no read time
+                    // is recorded, so the file is read again on the next check.
                     SOLDERALogger.DEFAULT.Warn("An error occurred when deserialize json",e);
+                    return _keys;
                 }
                 FileInfo fileInfo = new FileInfo(jsonPath);
                 DateTime dt = fileInfo.LastWriteTime;
