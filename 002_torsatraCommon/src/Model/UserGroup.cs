@@ -197,8 +197,9 @@ namespace torsatra.Common.Model
 			{
 				return;
 			}
-			string text = string.Format(CultureInfo.CurrentUICulture, "WinNT://{0},user", new object[]
+			string text = string.Format(CultureInfo.CurrentUICulture, "WinNT://{0}/{1},user", new object[]
 			{
+				this.pHost,
 				userName
 			});
 			DirectoryEntry directoryEntry = this.pMachineEntry.Children.Find(groupName, "group");
