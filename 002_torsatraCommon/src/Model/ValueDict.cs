@@ -60,9 +60,13 @@ namespace torsatra.Common.Model
 		{
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(string));
 			XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(string));
-			// An empty root element <ValueDict/> has no content or end tag, so reading stops
-			// there.
-			if (!reader.IsEmptyElement && reader.Read())
+			// An empty root element <ValueDict/> has no content or end tag, so it is only
+			// stepped over.
+			if (reader.IsEmptyElement)
+			{
+				reader.Read();
+			}
+			else if (reader.Read())
 			{
 				while (reader.NodeType != XmlNodeType.EndElement)
 				{
