@@ -56,7 +56,7 @@ namespace torsatra.Common.Util
             bool isCertificateValid = rootCert.Verify();
             bool isImportCertMatch = false;
             // Issuer equal to Subject is taken as self-signed; a self-signed server certificate
-            // that passes Verify returns true here without checking the imported thumbprint.
+            // that passes Verify and matches the imported thumbprint returns true here.
             bool isSelfSigned = (rootCert.Issuer == rootCert.Subject);
 
             SOLDERALogger.SETUP.InfoFormat("Initial certificate validation passed? [{0}]", isCertificateValid);
@@ -64,7 +64,7 @@ namespace torsatra.Common.Util
             if (isSelfSigned)
             {
                 SOLDERALogger.SETUP.InfoFormat("Self-signed certificate detected.");
-                if (isCertificateValid)
+                if (isCertificateValid && string.Equals(rootCert.Thumbprint, thumbprint, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return true;
                 }
