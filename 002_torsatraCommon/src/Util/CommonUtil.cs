@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using Newtonsoft.Json;
-using JsonWriter = LitJson.JsonWriter;
 using torsatra.Common.Model;
 
 namespace torsatra.Common.Util
@@ -76,7 +75,7 @@ namespace torsatra.Common.Util
                 if (fileInfo.Extension.Contains("zip"))
                 {
                     SOLDERALogger.WEB.Debug("multiple zip file: " + f);
-                    fileSh1 += GetSH1CodeByString(GetSH1CodeByFolder(fileInfo.FullName));
+                    fileSh1 += GetSH1CodeByString(GetSh1CodeWithUnzip(fileInfo.FullName, unZipPath));
                 }
                 else
                 {
@@ -322,7 +321,7 @@ namespace torsatra.Common.Util
             JToken dtoToken;
             foreach (SandData item in dataItem)
             {
-                dtoToken = new JProperty(item.Key, GetObjTranNull<string>(item.Value));
+                dtoToken = new JProperty(item.Key, item.Value as JToken ?? (object)GetObjTranNull<string>(item.Value));
                 dtoJObj.Add(dtoToken);
             }
             string dtoJson = CommonUtil.JsonSerializer(dtoJObj);
@@ -351,7 +350,7 @@ namespace torsatra.Common.Util
             {
                 if (!dataItem.ContainsKey(item.Key))
                 {
-                    dataItem.SetData(item.Key, item.Value.ToObject<String>());
+                    dataItem.SetData(item.Key, item.Value is JContainer ? (object)item.Value : item.Value.ToObject<String>());
                 }
                 
             }
@@ -401,30 +400,31 @@ namespace torsatra.Common.Util
         public static string DataTableToJson(DataTable tableSource)
         {
             StringWriter stringBuilder = new StringWriter();
-            JsonWriter writer = new JsonWriter(stringBuilder);
-            writer.WriteArrayStart();
+            JsonWriter writer = new JsonTextWriter(stringBuilder);
+            writer.WriteStartArray();
             if (tableSource.Rows.Count > 0)
             {
                 foreach (DataRow row in tableSource.Rows)
                 {
-                    writer.WriteObjectStart();
+                    writer.WriteStartObject();
                     for (int i = 0; i < tableSource.Columns.Count; i++)
                     {
                         if (tableSource.Columns[i].DataType == typeof(DateTime) && row[i] != DBNull.Value)
                         {
                             writer.WritePropertyName(tableSource.Columns[i].ColumnName);
-                            writer.Write(GetObjTranNull<DateTime>(row[i]).ToString("yyyy-MM-dd HH:mm:ss"));
+                            writer.WriteValue(GetObjTranNull<DateTime>(row[i]).ToString("yyyy-MM-dd HH:mm:ss"));
                         }
                         else
                         {
                             writer.WritePropertyName(tableSource.Columns[i].ColumnName);
-                            writer.Write(GetObjTranNull<string>(row[i]));
+                            writer.WriteValue(GetObjTranNull<string>(row[i]));
                         }
                     }
-                    writer.WriteObjectEnd();
+                    writer.WriteEndObject();
                 }
             }
-            writer.WriteArrayEnd();
+            writer.WriteEndArray();
+            writer.Flush();
             stringBuilder.Flush();
             return stringBuilder.GetStringBuilder().ToString();
         }
