@@ -13,7 +13,7 @@ namespace torsatra.Common.Util
 
         private Exception _exception = null;
 
-        private int _runStatus = 0;
+        private volatile int _runStatus = 0;
         private string _result = "";
 
         public DBWorkThread(DBWorkMethod dbWorkMethod)
@@ -34,9 +34,9 @@ namespace torsatra.Common.Util
             }
             catch (Exception e)
             {
-                this._runStatus = -1;
                 SOLDERALogger.DEFAULT.Error(e);
                 this._exception = e;
+                this._runStatus = -1;
             }
         }
 
