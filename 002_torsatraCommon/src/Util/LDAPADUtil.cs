@@ -110,11 +110,15 @@ namespace torsatra.Common.Util
             }
             catch (DirectoryOperationException ex)
             {
-                // When the server ends the search with an error response, for example because the
-                // size limit was exceeded, the entries already returned are kept and used as the
-                // result instead of failing the call. GetLDAPUserLimit and GetLDAPAuthorities
+                // When the server ends the search because the size limit was exceeded, the entries
+                // already returned are kept and used as the result instead of failing the call.
+                // Any other error response is rethrown. GetLDAPUserLimit and GetLDAPAuthorities
                 // depend on this to return the first "count" entries.
-                SearchResponse searchResponse = (SearchResponse)ex.Response;
+                SearchResponse searchResponse = ex.Response as SearchResponse;
+                if (searchResponse == null || searchResponse.ResultCode != ResultCode.SizeLimitExceeded)
+                {
+                    throw;
+                }
                 SOLDERALogger.SETUP.InfoFormat("Search Path: [{0}], Search Filter: [{1}], Use Subtree: [{2}], Search Attribute: [{3}], Entries count: [{4}]", searchPath, filter, isSubtree, string.Join(",", attrs), searchResponse.Entries.Count);
                 return searchResponse.Entries;
             }
@@ -631,17 +635,21 @@ namespace torsatra.Common.Util
         private static void TestConnect(string loginDN, string loginPassword, bool isSSL, ref LdapConnection ldapConnection, LDAPConfig ldapConfig)
         {
             NetworkCredential networkCredential = new System.Net.NetworkCredential(loginDN, loginPassword);
-            // The test path sets up SSL only. Its certificate check goes through
+            // The test path sets up SSL or StartTLS. Its certificate check goes through
             // CertificateVerifier, which receives the config, instead of VerifyServerCertificate.
             ldapConnection.SessionOptions.SecureSocketLayer = isSSL;
 
-            if (isSSL)
+            if (isSSL || ldapConfig.IsTLS)
             {
                 CertificateVerifier certificateVerifier = new CertificateVerifier(ldapConfig);
                 ldapConnection.SessionOptions.VerifyServerCertificate = new VerifyServerCertificateCallback(certificateVerifier.TestServerCertificate);
             }
 
             ldapConnection.SessionOptions.ProtocolVersion = 3;
+            if (ldapConfig.IsTLS && !isSSL)
+            {
+                ldapConnection.SessionOptions.StartTransportLayerSecurity(null);
+            }
             ldapConnection.AuthType = System.DirectoryServices.Protocols.AuthType.Basic;
             ldapConnection.Credential = networkCredential;
 
