@@ -510,7 +510,7 @@ namespace torsatra.Common.Util
                                 var entries3 = utilADLdap.Search(authoritiesSearchBase, authoritiesFilter, new string[] { authoritiesRoleAtrribute });
                                 foreach (LdapEntry entry3 in entries3)
                                 {
-                                    var attr3 = entry3.getAttribute(groupRoleAttr);
+                                    var attr3 = entry3.getAttribute(authoritiesRoleAtrribute);
                                     userGroupList.Add(attr3.StringValue);
                                 }
                             }
@@ -1484,7 +1484,7 @@ namespace torsatra.Common.Util
                         SOLDERALogger.SETUP.DebugFormat("GroupSearchCount: [{0}]", entries2.Count);
                         foreach (LdapEntry entry2 in entries2)
                         {
-                            var groupAttr = entry2.getAttribute(authoritiesRoleAtrribute);
+                            var groupAttr = entry2.getAttribute(LDAPConfigStatic.GroupRoleAtrribute);
                             SOLDERALogger.SETUP.DebugFormat("GroupSearchResult: [{0}]", groupAttr.StringValue);
                             foreach (var group in adminGroups)
                             {
@@ -1643,7 +1643,8 @@ namespace torsatra.Common.Util
                 SOLDERALogger.SETUP.InfoFormat("GetUserDn -> the response's entries count is [{0}]", response.Entries.Count.ToString());
                 foreach (System.DirectoryServices.Protocols.SearchResultEntry entry in response.Entries)
                 {
-                    if (entry.DistinguishedName.ToUpper().Contains(username.ToUpper()))
+                    var rdn = entry.DistinguishedName.Split(',')[0];
+                    if (string.Equals(rdn.Substring(rdn.IndexOf('=') + 1).Trim(), username, StringComparison.OrdinalIgnoreCase))
                     {
                         return entry.DistinguishedName;
                     }
@@ -1729,7 +1730,7 @@ namespace torsatra.Common.Util
             {
                 var account = userName.Split('\\')[1];
                 var realmName = WindowsUtil.GetDomainName(userName);
-                var users = new DirectoryEntry(string.Format("LDAP://DC={0},DC={1}", realmName, realmName.IndexOf('.') > 0 ? realmName.Substring(realmName.IndexOf(".") + 1) : "com"), account, password);
+                var users = new DirectoryEntry(string.Format("LDAP://{0}", realmName.IndexOf('.') > 0 ? "DC=" + realmName.Replace(".", ",DC=") : string.Format("DC={0},DC=com", realmName)), account, password);
                 var mySearcher = new DirectorySearcher(users, string.Format("(&(objectCategory=user)(sAMAccountName={0}))", EscapeCharacters(account)));
                 ldapConfig.UserName = userName;
                 ldapConfig.Password = password;
