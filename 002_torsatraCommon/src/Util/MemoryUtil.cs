@@ -205,8 +205,8 @@ namespace torsatra.Common.Util
                 {
                     // With several matches, the last process enumerated wins for both the command
                     // line and the pid. A null CommandLine, seen for processes whose command line
-                    // cannot be read, throws here.
-                    CommandLine = tnp["CommandLine"].ToString();
+                    // cannot be read, becomes an empty string.
+                    CommandLine = Convert.ToString(tnp["CommandLine"]);
                     pid = int.Parse(tnp["ProcessId"].ToString());
                 }
             }
@@ -250,9 +250,8 @@ namespace torsatra.Common.Util
             memSize = myMemInfo.dwTotalVirtual.ToString();
             SOLDERALog.SOLDERALogger.SETUP.Debug("dwTotalVirtual Size:" + memSize);
 
-            // Returns dwTotalVirtual, the last value assigned to memSize, not an available size;
-            // the other fields are only logged.
-            return ulong.Parse(memSize);
+            // Returns dwAvailPhys, the available physical memory; the other fields are only logged.
+            return myMemInfo.dwAvailPhys;
         }
     }
 }
