@@ -108,8 +108,9 @@ namespace torsatra.Common.Util
                 {
                     if (handler != null)
                     {
-                        // Adds a subscription on every call; because the session is static,
-                        // repeated transfers raise each progress event several times.
+                        // Removes this instance's earlier subscription first, so repeated transfers
+                        // on the static session raise each progress event once.
+                        sftp.OnTransferProgress -= ProcessProgess;
                         sftp.OnTransferProgress += ProcessProgess;
                     }
 
@@ -309,7 +310,7 @@ namespace torsatra.Common.Util
 
                 if (sftp.Connected)
                 {
-                    if (!CheckRemoteDirectory())
+                    if (!string.IsNullOrEmpty(remotePath) && !CheckRemoteDirectory())
                     {
                         if (sftp.Connected)
                         {
@@ -320,6 +321,7 @@ namespace torsatra.Common.Util
 
                     if (handler != null)
                     {
+                        sftp.OnTransferProgress -= ProcessProgess;
                         sftp.OnTransferProgress += ProcessProgess;
                     }
 
@@ -328,12 +330,12 @@ namespace torsatra.Common.Util
                     {
                         // Checks the remote listing before choosing RESUME, since resuming needs
                         // an existing remote file.
-                        String[] files = GetFiles();
+                        ICollection files = string.IsNullOrEmpty(remotePath) ? (ICollection)sftp.GetFileList(".") : GetFiles();
                         Boolean exist = false;
 
-                        foreach (String file in files)
+                        foreach (Object file in files)
                         {
-                            if (file.Equals(fileName))
+                            if (file.ToString().Equals(fileName))
                             {
                                 exist = true;
                             }
