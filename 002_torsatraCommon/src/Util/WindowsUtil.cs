@@ -608,7 +608,12 @@ namespace torsatra.Common.Util
                  i = strLogin.IndexOf('@');
             }
             string MachineName, UserName;
-            if (i != -1)
+            if (i != -1 && strLogin[i] == '@')
+            {
+                MachineName = strLogin.Substring(i + 1);
+                UserName = strLogin.Substring(0, i);
+            }
+            else if (i != -1)
             {
                 MachineName = strLogin.Substring(0, i);
                 UserName = strLogin.Substring(i + 1);
@@ -662,7 +667,10 @@ namespace torsatra.Common.Util
                             PrincipalContext groupcontext = new PrincipalContext(ContextType.Domain, pCurrentDomain);
                             GroupPrincipal sGroup = GroupPrincipal.FindByIdentity(groupcontext, IdentityType.Name, dirmember.Properties["Name"].Value.ToString());
                             SOLDERALogger.SETUP.DebugFormat(string.Format("IsMemberOf group:{0}. group:{1}", pCurrentDomain, sGroup == null ? "" : sGroup.DisplayName));
-                            return IsMemberOf(uSid, sGroup, pCurrentDomain);
+                            if (IsMemberOf(uSid, sGroup, pCurrentDomain))
+                            {
+                                return true;
+                            }
                         }
                         else
                         {
