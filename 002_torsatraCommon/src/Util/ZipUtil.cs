@@ -38,7 +38,7 @@ namespace torsatra.Common.Util
 
         ~ZipUtil()
         {
-            Dispose();
+            Dispose(false);
         }
 
         /// <summary>
@@ -47,7 +47,12 @@ namespace torsatra.Common.Util
         /// </summary>
         public void Dispose()
         {
-            if (m_zipOutputStream != null)
+            Dispose(true);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (disposing && m_zipOutputStream != null)
             {
                 m_zipOutputStream.Close();
                 m_zipOutputStream = null;
@@ -284,12 +289,15 @@ namespace torsatra.Common.Util
             string fileName = Path.GetFileName(entryFilename);
 
             ZipFile zf = new ZipFile(zippedStream);
+            zf.IsStreamOwner = false;
             // This check compares the whole entry name, so only entries stored at the archive root
             // under this name pass. Entries inside folders throw here.
             if (zf.FindEntry(fileName, true) < 0)
             {
                 throw new InvalidOperationException(string.Format(Resource.ZipUtil_DeleteZipStreamEntry_No_entry_found_in_the_zip____0__, fileName));
             }
+
+            zf.Close();
 
             //position 0 to read
             zippedStream.Position = 0;
@@ -442,6 +450,7 @@ namespace torsatra.Common.Util
         public static List<string> ListZipStreamEntry(Stream zippedStream)
         {
             ZipFile zf = new ZipFile(zippedStream);
+            zf.IsStreamOwner = false;
 
             List<string> entryList = new List<string>();
 
@@ -450,6 +459,7 @@ namespace torsatra.Common.Util
             {
                 entryList.Add(zipEntry.Name);
             }
+            zf.Close();
 
             return entryList;
         }
