@@ -318,7 +318,7 @@ namespace torsatra.Common.WMI
         {
             if (value == null)
                 return value;
-            return value.Replace(quote.ToString(), "\\" + quote);
+            return value.Replace("\\", "\\\\").Replace(quote.ToString(), "\\" + quote);
         }
 
         ~WMIConnector() 
