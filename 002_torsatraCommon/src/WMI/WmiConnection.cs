@@ -190,7 +190,8 @@ namespace torsatra.Common.WMI
             {
                 if (pIsWindowsAuth || NetworkUtil.IsLocalHost(pHost))
                 {
-                    mp.Server = "127.0.0.1";
+                    if (NetworkUtil.IsLocalHost(pHost))
+                        mp.Server = "127.0.0.1";
                     pManagementScope = new ManagementScope(mp);
                 }
                 else {
