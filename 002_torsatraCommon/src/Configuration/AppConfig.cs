@@ -71,9 +71,13 @@ namespace torsatra.Common.Configuration {
         public void ReadXml(XmlReader reader) {
             var keySerializer = new System.Xml.Serialization.XmlSerializer(typeof(TKey));
             var valueSerializer = new System.Xml.Serialization.XmlSerializer(typeof(TValue));
-            // An empty wrapper element or end of input means no pairs; otherwise Read steps inside
-            // the wrapper to the first pair.
-            if (reader.IsEmptyElement || !reader.Read()) {
+            // An empty wrapper element is stepped over and end of input means no pairs; otherwise
+            // Read steps inside the wrapper to the first pair.
+            if (reader.IsEmptyElement) {
+                reader.Read();
+                return;
+            }
+            if (!reader.Read()) {
                 return;
             }
             while (reader.NodeType != XmlNodeType.EndElement) {
@@ -151,6 +155,7 @@ namespace torsatra.Common.Configuration {
         }
         public void ReadXml(XmlReader reader) {
             if (reader.IsEmptyElement) {
+                reader.Read();
                 return;
             }
             // Reads only inside this element, then steps past its end tag.
