@@ -53,6 +53,7 @@ namespace SOLDERA.Tests.Common
                 sql.wacheckBox.Checked = true;
                 Assert.False(sql.txtSQLUID.Enabled || sql.txtSQLPassword.Enabled);
                 Assert.Equal("Data Source=db1,1433;Initial Catalog=sales;Integrated Security=True;", sql.GetConnectionString());
+                Assert.Equal(sql.GetConnectionString(), sql.GetConnection().ConnectionString);
                 oracle.rbSID.Checked = true;
                 Assert.True(oracle.textBoxSID.Enabled && !oracle.textBoxServiceName.Enabled);
                 Assert.False(oracle.ValidateChildren());
@@ -60,6 +61,7 @@ namespace SOLDERA.Tests.Common
                 oracle.textBoxSID.Text = "ORCL";
                 Assert.True(oracle.ValidateChildren());
                 Assert.Contains("(CONNECT_DATA=(SID=ORCL))", oracle.GetConnectionString());
+                Assert.Contains("(CONNECT_DATA=(SID=ORCL))", oracle.GetConnection().ConnectionString);
             }
         }
     }

@@ -137,14 +137,17 @@ namespace torsatra.Common.Ctrls.DBType
         }
 
         /// <summary>
-        /// The cached connection keeps the string built on the first call. Test builds a fresh
-        /// connection on every call instead.
+        /// The connection is cached and created again when the connection string changes. Test
+        /// builds a fresh connection on every call instead.
         /// </summary>
         public override IDbConnection GetConnection()
         {
             string strConn = GetConnectionString();
-            if (_connection == null)
+            if (_connection == null || strConn != _cachedConnectionString)
+            {
                 _connection = new SqlConnection(strConn);
+                _cachedConnectionString = strConn;
+            }
             return _connection;
         }
 
