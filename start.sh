@@ -9,7 +9,7 @@ dotnet build SOLDERA.slnx -nologo -v q -clp:ErrorsOnly
 stubs/host/stop.sh "$WORK"
 stubs/ldap/run-slapd.sh "$LDAP_PORT" "$WORK"
 stubs/host/run-service.sh "$API_PORT" "$LDAP_PORT" "$WORK"
-API_PORT=$API_PORT stubs/host/run-site.sh 001_SOLDERAWebNConsole/src "$PORT" "$WORK"
+API_PORT=$API_PORT stubs/host/run-site.sh SOLDERAWebNConsole/src "$PORT" "$WORK"
 echo
 echo "Console: http://127.0.0.1:$PORT/Login.aspx"
 echo "Test user: alice / alice123 (group admins: Normalize administrator); bob / bob123 (no rights yet)"

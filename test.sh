@@ -11,7 +11,7 @@ WORK=$(mktemp -d)
 PORT=18080; LDAP_PORT=13890; API_PORT=18099; XVFB_PID=
 trap 'tests/servers.sh stop "$WORK" >/dev/null 2>&1; stubs/host/stop.sh "$WORK" >/dev/null 2>&1; [ -n "$XVFB_PID" ] && kill $XVFB_PID' EXIT
 { stubs/ldap/run-slapd.sh $LDAP_PORT "$WORK" && stubs/host/run-service.sh $API_PORT $LDAP_PORT "$WORK" \
-  && API_PORT=$API_PORT stubs/host/run-site.sh 001_SOLDERAWebNConsole/src $PORT "$WORK"; } >&2 || echo "could not start the servers" >&2
+  && API_PORT=$API_PORT stubs/host/run-site.sh SOLDERAWebNConsole/src $PORT "$WORK"; } >&2 || echo "could not start the servers" >&2
 tests/servers.sh start "$WORK" >&2 || echo "could not start the library's test servers" >&2
 # A display (Xvfb, on the first free number from 99) for the Windows Forms DB controls' test.
 N=99; while [ -e /tmp/.X$N-lock ] || [ -e /tmp/.X11-unix/X$N ]; do N=$((N+1)); done

@@ -1,6 +1,6 @@
 // Example: the library's Windows Forms DB controls on one form; the button checks the fields and
 // shows the connection strings. Run (after the build, on an X display or under xvfb-run -a):
-//   csharp -r:002_torsatraCommon/bin/Debug/net48/torsatra.Common.dll -r:System.Windows.Forms 002_torsatraCommon/examples/DbControls.cs
+//   csharp -r:torsatraCommon/bin/Debug/net48/torsatra.Common.dll -r:System.Windows.Forms torsatraCommon/examples/DbControls.cs
 using System.Windows.Forms;
 using torsatra.Common.Ctrls.DBType;
 
