@@ -23,6 +23,8 @@ namespace SOLDERA.Web.NConsole
     /// </summary>
     public class Global : System.Web.HttpApplication
     {
+        private const string SessionUserNameKey = "Global.UserName";
+
         /// <summary>
         /// Runs an action at most once per application domain, on the first request to arrive,
         /// passing that request's absolute URL.
@@ -257,6 +259,8 @@ namespace SOLDERA.Web.NConsole
                 UserSession session = new UserSession(HttpContext.Current);
                 // Format "g" is the culture's short date plus short time pattern.
                 session.LastLoginTime = DateTime.Now.ToUniversalTime().ToLocalTime().ToString("g");
+                // Kept for Session_End, which has no request when the session times out.
+                Session[SessionUserNameKey] = session.UserName;
                 // Each new session is recorded as a LOGIN under the session's user name.
                 AddTracking("LOGIN", null);
             }
@@ -301,8 +305,9 @@ namespace SOLDERA.Web.NConsole
         /// </summary>
         private int AddTracking(string orpType, object data)
         {
-            var userSession = new UserSession(HttpContext.Current);
-            return JobBLL.AddTracking(userSession.UserName, orpType, data);
+            // Without a request (a session that timed out) the user is the one kept at the session's start.
+            string userName = HttpContext.Current != null ? new UserSession(HttpContext.Current).UserName : Convert.ToString(Session[SessionUserNameKey]);
+            return JobBLL.AddTracking(userName, orpType, data);
         }
     }
 }

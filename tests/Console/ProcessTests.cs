@@ -138,12 +138,34 @@ namespace SOLDERA.Tests.Console
                         Assert.Equal("-1", Call(bob, "NormalizeService", "AddNormalizeProcess", "jsonString", "{\"JOB_NAME\":\"" + name + "\"}"));
                         Assert.DoesNotContain(name, Site.ServiceFile("JobProcess.json"));
                         Assert.DoesNotContain(name, Site.ServiceFile("UserTrack.json"));
+                        Assert.Equal("You are not authorized to perform this operation.", Call(bob, "CommonService", "SaveExtractorConfig", "jobId", "0", "filePath", "x.config"));
                     }
                 }
                 finally
                 {
                     Call(admin, "UserRightService", "RemoveUserRightByMatchNames", "matchNames", "bob");
                 }
+            }
+        }
+
+        [Fact]
+        public void AnUploadedExtractorConfigIsSavedAndOnlyUploadsAreDeleted()
+        {
+            using (Site site = new Site().SignIn())
+            {
+                var form = new MultipartFormDataContent();
+                form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SOLDERAWebNConsole/src/App_Data/Config/otherdb.extractor.config"))), "file", "mine.extractor.config");
+                string uploaded;
+                using (var client = new HttpClient(new HttpClientHandler { CookieContainer = site.Cookies }))
+                {
+                    uploaded = (string)JObject.Parse(Site.Text(client.PostAsync(Site.Url + "ashx/UploadFile.ashx", form).Result))["filepath"];
+                }
+                Assert.Equal("SUCC", Call(site, "CommonService", "SaveExtractorConfig", "jobId", "0", "filePath", uploaded));
+                Assert.False(File.Exists(uploaded.Replace('\\', '/')));
+
+                string outside = Path.GetTempFileName();
+                Assert.NotEqual("SUCC", Call(site, "CommonService", "SaveExtractorConfig", "jobId", "0", "filePath", outside));
+                Assert.True(File.Exists(outside));
             }
         }
 

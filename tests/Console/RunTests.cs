@@ -238,6 +238,11 @@ namespace SOLDERA.Tests.Console
                 // The engine's file stays, so it downloads again.
                 Assert.True(File.Exists(Path.Combine(dir, "Result_" + invId + ".csv")));
             }
+            using (Site bob = new Site().SignIn("bob", "bob123"))
+            {
+                // A user without rights is sent to 401.htm, as on the pages.
+                Assert.EndsWith("/401.htm", bob.Get("ashx/DowloadFile.ashx?type=RESULT&id=" + invId).Headers.Location.ToString());
+            }
         }
 
         /// <summary>One entry of a statistics file as the engine writes it: the value is JSON text.</summary>

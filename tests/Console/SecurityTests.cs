@@ -125,7 +125,12 @@ namespace SOLDERA.Tests.Console
                 // 401; or, while another test gives bob a read-only right, the service's own refusal.
                 Assert.True(response.StatusCode == System.Net.HttpStatusCode.Unauthorized
                     || Site.Text(response).Contains("not authorized"), Site.Text(response));
+                if (Rights("FindJsonUserRight", "matchName", "users") == "[]")
+                {
+                    Assert.EndsWith("/401.htm", bob.Get("Process/DeployPKG.aspx?jobid=1").Headers.Location.ToString());
+                }
             }
+            Assert.Contains("Fingerprints package", Site.Text(_site.Get("Process/DeployPKG.aspx?jobid=1")));
             Assert.DoesNotContain("NORMALIZE_ADMIN", Rights("FindJsonUserRight", "matchName", "bob"));
         }
 

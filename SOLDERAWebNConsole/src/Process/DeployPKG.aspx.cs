@@ -54,6 +54,13 @@ namespace SOLDERA.Web.NConsole.Process
 
         private void ProcessMain(SOLDERA.Web.Templates.TemplateManager templateManager)
         {
+            var userSession = new SOLDERA.Web.Tool.UserSession(HttpContext.Current);
+            // The redirect ends the request, so the page is rendered only for a matching session.
+            if (!userSession.IsMatch())
+            {
+                Response.Redirect("~/401.htm");
+            }
+
             var jobId = SOLDERA.Web.Tool.Tools.GetRequestVal<string>(this.Page, "jobid");
             // jobid is HTML-encoded before it reaches the template.
             templateManager.SetValue("JobId", Server.HtmlEncode(jobId));

@@ -212,6 +212,11 @@ namespace SOLDERA.Web.NConsole.Services {
 
         [WebMethod(Description = "Save Config File")]
         public string SaveExtractorConfig(int jobId, string filePath) {
+            if (IsNormalizeReadOnly()) {
+                return Resource_en.NoAuth;
+            }
+            // Only the uploaded file of that name is read and then deleted.
+            filePath = Path.Combine(Server.MapPath("~/App_Data/Upload"), Path.GetFileName(filePath.Replace('\\', '/')));
             string flag = JobBLL.SaveExtractorConfig(jobId, filePath);
             File.Delete(filePath);
             InvokeJsonResponse(HttpContext.Current, flag);
@@ -219,12 +224,18 @@ namespace SOLDERA.Web.NConsole.Services {
         }
         [WebMethod(Description = "Save Task Zip File")]
         public string UpdateNormlizeTaskZip(int jobId, string filePath) {
+            if (IsNormalizeReadOnly()) {
+                return Resource_en.NoAuth;
+            }
             string flag = JobBLL.UpdateNormlizeTaskZip(jobId, filePath);
             InvokeJsonResponse(HttpContext.Current, flag);
             return flag;
         }
         [WebMethod(Description = "Save Task Zip File")]
         public string UpdateMashupTaskZip(int jobId, string filePath) {
+            if (IsNormalizeReadOnly()) {
+                return Resource_en.NoAuth;
+            }
             string flag = JobBLL.UpdateMashupTaskZip(jobId, filePath);
             InvokeJsonResponse(HttpContext.Current, flag);
             return flag;

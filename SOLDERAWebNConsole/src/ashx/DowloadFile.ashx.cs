@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Web;
 using SOLDERA.Web.BLL.BLL;
+using SOLDERA.Web.Tool;
 using SOLDERALog;
 using torsatra.Common.Util;
 using torsatra.Common.Const;
@@ -15,6 +16,11 @@ namespace SOLDERA.Web.NConsole.ashx
         private const string SOFT_LICENSE_AGREEMENT = "SOFT_LICENSE_AGREEMENT";
         public void ProcessRequest(HttpContext context)
         {
+            // As on the pages, only a session with rights downloads; the redirect ends the request.
+            if (!new UserSession(context).IsMatch())
+            {
+                context.Response.Redirect("~/401.htm");
+            }
             try
             {
                 string filename = context.Request.QueryString["filename"];
