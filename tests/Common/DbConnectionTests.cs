@@ -27,6 +27,7 @@ namespace SOLDERA.Tests.Common
             Assert.Equal(expected, StringUtil.GetMSSqlServerConnectString(conn.Settings));
             Assert.Equal(windowsAuth == 1 ? "" : "P@s;s", new System.Data.SqlClient.SqlConnectionStringBuilder(expected).Password);
             Assert.True(db.Equals(DBConnectionBase.CreateNew(conn)));
+            Assert.Null(DBConnectionBase.ToConnection(new DBConnectionMySQL()));
         }
 
         [Theory]

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using torsatra.Common.Configuration;
+using torsatra.Common.DTO.Jober.Security;
 using torsatra.Common.Model;
 using torsatra.Common.Util;
 using Xunit;
@@ -8,7 +11,8 @@ using Xunit;
 namespace SOLDERA.Tests.Common
 {
     /// <summary>
-    /// Against the slapd that test.sh starts from stubs/ldap (port in SOLDERA_LDAP_PORT).
+    /// Against the slapd that test.sh starts from stubs/ldap (port in SOLDERA_LDAP_PORT); roles with
+    /// the role-mapping API behind the site that test.sh starts.
     /// </summary>
     public class DirectoryTests
     {
@@ -50,6 +54,17 @@ namespace SOLDERA.Tests.Common
             Assert.Equal(new[] { "users" }, LDAPUtil.GetLDAPGroupForUser(config, "bob"));
             Assert.Equal(new[] { "users" }, LDAPUtil.GetLDAPGroup(config, "bob", "uid=bob,ou=People,dc=soldera,dc=local"));
             Assert.Equal(new[] { "admins", "users" }, LDAPUtil.GetLDAPGroup(config, "alice").OrderBy(g => g));
+        }
+
+        [Fact]
+        public void RolesAreListedFromTheFileTheyAreSavedTo()
+        {
+            Uri site = new Uri(SOLDERA.Tests.Console.Site.Url);
+            var manager = new UserRightMgr(site.Host, site.Port, site.Scheme);
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            manager.InitByBasePath(dir);
+            manager.AddRoles(new UserRoles { RoleId = "AUDITOR", RoleName = "Auditor", Description = "" });
+            Assert.Contains("AUDITOR", manager.FindJsonUserRolesList());
         }
 
         [Theory]

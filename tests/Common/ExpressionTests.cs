@@ -60,7 +60,7 @@ namespace SOLDERA.Tests.Common
         [InlineData("CastMoneyToNumber(v)", "1.5 USD", "1.5")]
         [InlineData("CastMoneyToRoundNumber(v,\"{0:0.0}\")", "$1,234.56", "1234.6")]
         [InlineData("SubString(v,1,3)", "abcdef", "bcd")]
-        [InlineData("SubString(v,1,3)", "abcd", "abcd")]
+        [InlineData("SubString(v,1,3)", "abcd", "bcd")]
         [InlineData("NVLStr(v,n/a)", "", "n/a")]
         [InlineData("SubUTF8ByteString(v,0,2)", "a\u00e9b", "a")]
         [InlineData("FormatDate(v,\"yyyyMMdd\")", "2020-03-04", "20200304")]

@@ -21,7 +21,7 @@ namespace SOLDERA.Tests.Common
         {
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "torsatra.transport.config"),
                 "<configuration><server-configuration>"
-                + "<server type=\"FTP\" ip=\"127.0.0.1\" port=\"12121\" mode=\"passive\"><categories><category name=\"Reports\" path=\"upload\"/></categories>"
+                + "<server type=\"FTP\" ip=\"127.0.0.1\" port=\"12121\" mode=\"passive\"><categories><category name=\"Reports\" path=\"upload\"/><category name=\"Nested\" path=\"upload/inner\"/></categories>"
                 + "<transport-configuration><property name=\"Buffer\" value=\"1024\"/></transport-configuration></server>"
                 + "<server type=\"sftp\" ip=\"127.0.0.1\" port=\"12222\"><categories><category name=\"reports\" path=\"upload\"/></categories></server>"
                 + "</server-configuration></configuration>");
@@ -49,12 +49,29 @@ namespace SOLDERA.Tests.Common
             Assert.Contains(name, ftp.GetFiles());
             Assert.Equal(3000, ftp.GetFileSize(name));
 
+            ftp.Cancel();
+            // A Cancel between transfers stops none of the next.
             ftp.Download(target, name);
             Assert.Equal(File.ReadAllText(Path.Combine(source, name)), File.ReadAllText(Path.Combine(target, name)));
             Assert.Equal("Down 3000/3000", events.Last());
             ftp.Delete(name);
             Assert.DoesNotContain(name, ftp.GetFiles());
             Assert.ThrowsAny<Exception>(() => ftp.GetFileSize(name));
+        }
+
+        [Fact]
+        public void UploadsToTheServerRootAndIntoANestedFolder()
+        {
+            string name = "report-" + Guid.NewGuid().ToString("N") + ".csv", source = Folder(name, 100);
+            foreach (string category in new[] { null, "Reports", "Nested", "Nested" })
+            {
+                var ftp = new FTPClient();
+                ftp.Login("soldera", "soldera123");
+                if (category != null) ftp.ConfigureRemotePath(category);
+                // The second upload to Nested finds the folder that the first one made.
+                ftp.Upload(source, name);
+                Assert.Contains(name, category == null ? ftp.GetFolders() : ftp.GetFiles());
+            }
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace SOLDERA.Tests.Common
         public void TextFieldParserPathTrimsAndSplitsOnAnyDelimiter()
         {
             var format = new FTFormatter { DelimiterArr = new[] { ",", ";" }, UseTextFieldParser = true };
-            var reader = new FTReader(new StringReader(" a ;\"b,c\", d\n"), format);
+            var reader = new FTReader(new StringReader(" a ;\"b,c\", d\n;,\n"), format);
             Assert.Equal(new[] { "a", "b,c", "d" }, Cells(reader.ReadRow()));
             Assert.Null(reader.ReadRow());
         }

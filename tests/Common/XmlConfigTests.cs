@@ -219,6 +219,10 @@ namespace SOLDERA.Tests.Common
             loaded.FromFile(file);
             Assert.Equal(new object[] { 2, "sccm01", 443, "admin", "p@ss", "mp01", "g1", "g2" },
                 new object[] { loaded.InstallMod, loaded.SccmServer, loaded.SccmServerPort, loaded.UserName, loaded.UserPwd, loaded.MPServer, loaded.ISVPGuid, loaded.AgentGuid });
+            // A missing element leaves its property as it was.
+            var partial = new SysInfo();
+            partial.FromXML("<SysInfo><SccmServer>sccm02</SccmServer><AgentGuid>g3</AgentGuid></SysInfo>");
+            Assert.Equal(new object[] { "sccm02", -1, "", "g3" }, new object[] { partial.SccmServer, partial.SccmServerPort, partial.UserName, partial.AgentGuid });
         }
 
         [Fact]

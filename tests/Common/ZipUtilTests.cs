@@ -29,6 +29,23 @@ namespace SOLDERA.Tests.Common
         }
 
         [Fact]
+        public void UnzipsAnEntryInsideAFolderByItsFileName()
+        {
+            var zip = new MemoryStream();
+            using (var output = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(zip) { IsStreamOwner = false })
+            {
+                output.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("data/b.csv"));
+                output.Write(Encoding.UTF8.GetBytes("1,2,3"), 0, 5);
+            }
+            zip.Position = 0;
+            using (Stream entry = ZipUtil.UnzipStream(zip, "b.csv"))
+            {
+                entry.Position = 0;
+                Assert.Equal("1,2,3", new StreamReader(entry).ReadToEnd());
+            }
+        }
+
+        [Fact]
         public void CompressesAndDecompressesBytes()
         {
             byte[] data = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("normalize ", 200)));

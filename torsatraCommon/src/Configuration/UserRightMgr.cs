@@ -204,11 +204,9 @@ namespace torsatra.Common.Configuration
         /// <returns></returns>
         public string FindJsonUserRolesList()
         {
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string jsonPath = Path.Combine(baseDir, @"App_Data", @"WebRoles.json");
+            // The file the roles were read from and are saved to.
+            string jsonPath = _rolesConfigPath;
             string json = "";
-            // This always reads from the default App_Data path, even after InitByBasePath has
-            // pointed the manager at another file.
             using (StreamReader reader = new StreamReader(new FileStream(jsonPath, FileMode.Open, FileAccess.Read)))
             {
                 json = reader.ReadToEnd();

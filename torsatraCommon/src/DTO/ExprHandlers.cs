@@ -892,9 +892,8 @@ namespace torsatra.Common.DTO
         }
 
         /// <summary>
-        /// Cuts by characters only when the text is strictly longer than start + length. Otherwise
-        /// the whole text is returned, so "abcdef" with 1, 3 gives "bcd", while "abcd" with 1, 3
-        /// stays "abcd".
+        /// Cuts length characters from start; a shorter text gives what it holds from start, so
+        /// "abcdef" and "abcd" with 1, 3 give "bcd", "ab" gives "b".
         /// </summary>
         public object SubString(Func<object> getContext, Action<object> setContext, params object[] args)
         {
@@ -914,6 +913,10 @@ namespace torsatra.Common.DTO
             if (parameter1Value.Length > start + length)
             {
                 parameter1Value = parameter1Value.Substring(start, length);
+            }
+            else
+            {
+                parameter1Value = parameter1Value.Length > start ? parameter1Value.Substring(start) : "";
             }
 
             return parameter1Value;

@@ -229,10 +229,8 @@ namespace torsatra.Common.DTO
 
 
         /// <summary>
-        /// Loads only the elements that are present and non-empty. The variable s is shared across
-        /// all elements, so when an element is missing, s keeps the previous element's text and
-        /// that text is assigned to the next property. Int32.Parse throws on non-numeric InstallMod
-        /// or SccmServerPort text.
+        /// Loads only the elements that are present and non-empty; a missing element leaves its
+        /// property unchanged. Int32.Parse throws on non-numeric InstallMod or SccmServerPort text.
         /// </summary>
         public void FromXML(XmlDataDocument doc)
         {
@@ -254,6 +252,7 @@ namespace torsatra.Common.DTO
                 InstallMod = Int32.Parse(s);
             }
 
+            s = null;
             child = ele.SelectSingleNode("SccmServer") as XmlElement;
             if (child != null)
             {
@@ -264,6 +263,7 @@ namespace torsatra.Common.DTO
                 SccmServer = s;
             }
 
+            s = null;
             child = ele.SelectSingleNode("SccmServerPort") as XmlElement;
             if (child != null)
             {
@@ -280,6 +280,7 @@ namespace torsatra.Common.DTO
                 SccmServerPort = Int32.Parse(s);
             }
 
+            s = null;
             child = ele.SelectSingleNode("UserName") as XmlElement;
             if (child != null)
             {
@@ -290,6 +291,7 @@ namespace torsatra.Common.DTO
                 UserName = s;
             }
 
+            s = null;
             child = ele.SelectSingleNode("UserPwd") as XmlElement;
             if (child != null)
             {
@@ -310,6 +312,7 @@ namespace torsatra.Common.DTO
                 UserPwd = s;
             }
 
+            s = null;
             child = ele.SelectSingleNode("MPServer") as XmlElement;
             if (child != null)
             {
@@ -320,6 +323,7 @@ namespace torsatra.Common.DTO
                 MPServer = s;
             }
 
+            s = null;
             child = ele.SelectSingleNode("ISVPGuid") as XmlElement;
             if (child != null)
             {
@@ -330,6 +334,7 @@ namespace torsatra.Common.DTO
                 ISVPGuid = s;
             }
 
+            s = null;
             child = ele.SelectSingleNode("AgentGuid") as XmlElement;
             if (child != null)
             {

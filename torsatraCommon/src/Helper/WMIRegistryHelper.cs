@@ -109,8 +109,8 @@ namespace torsatra.Common.Helper
         }
 
         /// <summary>
-        /// Tries sValue first and falls back to uValue. When a ManagementException occurs in the
-        /// fallback, its message text is returned as the result.
+        /// Tries sValue first and falls back to uValue. A value that neither holds (missing, or a
+        /// failed read) throws.
         /// </summary>
         public static string GetValue(ManagementScope connectionScope,
                                       BaseKey baseKey,
@@ -187,9 +187,10 @@ namespace torsatra.Common.Helper
                     result = ValueToString(exitValue["uValue"]);
 
                 }
-                catch (ManagementException e)
+                catch (ManagementException)
                 {
-                    result = e.Message.ToString();
+                    // A value that can't be read is an error, not a value.
+                    throw;
                 }
             }
 

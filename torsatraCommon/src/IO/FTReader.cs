@@ -82,13 +82,17 @@ namespace torsatra.Common.IO
         {
             if (m_ftFormatter.UseTextFieldParser)
             {
-                var row = m_textFieldReader.ReadFields();
-                // At end of input null is returned; empty rows are not skipped on this path.
-                if (row == null)
-                    return null;
+                FTRow ftRow;
+                do
+                {
+                    var row = m_textFieldReader.ReadFields();
+                    // At end of input null is returned.
+                    if (row == null)
+                        return null;
 
-                var ftRow = new FTRow();
-                ftRow.AddRange(row);
+                    ftRow = new FTRow();
+                    ftRow.AddRange(row);
+                } while (IgnoreEmptyRow && FTRow.IsNullOrEmpty(ftRow));
                 return ftRow;
             }
             else

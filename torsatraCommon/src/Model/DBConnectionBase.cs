@@ -433,8 +433,8 @@ namespace torsatra.Common.Model
         }
 
         /// <summary>
-        /// Every type other than Oracle goes to the SQL Server branch; for a MySQL object the cast
-        /// returns null and the first member access throws.
+        /// Every type other than Oracle goes to the SQL Server branch; any type other than SQL
+        /// Server or Oracle (MySQL) returns null, as in CreateNew.
         /// </summary>
         public static Connection ToConnection(DBConnectionBase dbConn)
         {
@@ -474,6 +474,10 @@ namespace torsatra.Common.Model
             else
             {
                 DBConnectionSQLServer sqldb = dbConn as DBConnectionSQLServer;
+                if (sqldb == null)
+                {
+                    return null;
+                }
                 Connection conn = new Connection();
                 conn.Name = "Test";
                 conn.Type = ConnectionType.MsSqlServer;

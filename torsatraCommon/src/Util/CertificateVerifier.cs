@@ -137,6 +137,12 @@ namespace torsatra.Common.Util
             }
 
             string message = string.Empty;
+            // The certificate must also be issued for the server connected to.
+            bool isHostMatch = LDAPADUtil.IsCertificateForHost(rootCert, ldapConnection.SessionOptions.HostName);
+            if (!isHostMatch)
+            {
+                message = string.Format("LDAP/AD server certificate is not issued for [{0}]", ldapConnection.SessionOptions.HostName);
+            }
             if (!isImportCertMatch)
             {
                 message = "Import certificate not matched to LDAP/AD server certificate chain";
@@ -145,10 +151,10 @@ namespace torsatra.Common.Util
             {
                 message = "LDAP/AD root certificate is not trusted";
             }
-            // Overall result is true only when chain building succeeded and the imported
-            // thumbprint appeared in the chain; when both fail, the trust message wins because it
-            // is assigned last.
-            isCertificateValid = (!isCertificateValid) ? false : isImportCertMatch;
+            // Overall result is true only when chain building succeeded, the imported thumbprint
+            // appeared in the chain and the certificate names the server; when several fail, the
+            // trust message wins because it is assigned last.
+            isCertificateValid = (!isCertificateValid) ? false : isImportCertMatch && isHostMatch;
 
             SOLDERALogger.SETUP.InfoFormat("Certificate validation passed? [{0}]", isCertificateValid);
             if (!isCertificateValid)

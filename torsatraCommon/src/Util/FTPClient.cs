@@ -101,21 +101,20 @@ namespace torsatra.Common.Util
         }
 
         /// <summary>
-        /// Lists the server root, not ftpURI, so only a top-level remote folder can be matched. The
-        /// comparison is exact and case-sensitive.
+        /// True when the remote folder (at any depth) can be listed; a listing the server refuses
+        /// means it is missing.
         /// </summary>
         private Boolean CheckRemotePath()
         {
-            String[] directories = GetFolders();
-            foreach (String directory in directories)
+            try
             {
-                if (directory.Equals(ftpRemotePath))
-                {
-                    return true;
-                }
+                GetFiles();
+                return true;
             }
-
-            return false;
+            catch (WebException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -176,16 +175,17 @@ namespace torsatra.Common.Util
 
         /// <summary>
         /// Uploads filePath\filename into the configured remote folder, creating that folder first
-        /// when it is not listed at the root.
+        /// when it can't be listed. A Cancel stops only a transfer already running.
         /// </summary>
         public void Upload(String filePath, String filename)
         {
-           
+                canceled = false;
                 FileInfo fileInf = new FileInfo(filePath + "\\" + filename);
                 string uri = ftpURI + fileInf.Name;
 
 
-                if (!CheckRemotePath())
+                // Without a remote folder the file goes to the server root, which is not made.
+                if (!string.IsNullOrEmpty(ftpRemotePath) && !CheckRemotePath())
                 {
                     CreateDirectory();
                 }
@@ -315,6 +315,7 @@ namespace torsatra.Common.Util
         /// </summary>
         public void Download(String filePath, String fileName)
         {
+            canceled = false;
             //filePath = <<The full path where the file is to be created.>>, 
             //fileName = <<Name of the file to be created(Need not be the name of the file on FTP server).>> 
             long remoteFileLength;
@@ -884,8 +885,7 @@ namespace torsatra.Common.Util
 
         /// <summary>
         /// Only checked between chunks in Upload and Download, so a transfer stops after its
-        /// current chunk. The flag is never reset, so later transfers on this instance also stop at
-        /// once.
+        /// current chunk. The next Upload or Download clears the flag.
         /// </summary>
         public void Cancel()
         {

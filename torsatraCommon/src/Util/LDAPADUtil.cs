@@ -423,13 +423,13 @@ namespace torsatra.Common.Util
                 return str;
             }
 
-            // Values are escaped as RFC 4515 hex pairs. The backslash entry is listed before "*",
-            // "(" and ")". This order relies on the entries being visited as listed, so that the
+            // Values are escaped as RFC 4515 hex pairs. The backslash entry is listed before NUL,
+            // "*", "(" and ")". This order relies on the entries being visited as listed, so that the
             // backslashes those later replacements introduce are not escaped a second time.
             Dictionary<string, string> characters = new Dictionary<string, string>()
             {
-                {"\\0", "\\00"},
                 {"\\", "\\5c"},
+                {"\0", "\\00"},
                 {"*", "\\2a"},
                 {"(", "\\28"},
                 {")", "\\29"}
@@ -684,7 +684,7 @@ namespace torsatra.Common.Util
         /// </summary>
         /// <param name="ldapConnection">the ldap connection</param>
         /// <param name="certificate">the certificate</param>
-        /// <returns>whether certificate is validated by OS</returns>
+        /// <returns>whether certificate is validated by OS and issued for the server</returns>
         private static Boolean VerifyServerCertificate(LdapConnection ldapConnection, X509Certificate certificate)
         {
             SOLDERALogger.SETUP.DebugFormat("Validate LDAP/AD server certificate: [{0}]", ldapConnection.SessionOptions.HostName);
@@ -701,8 +701,8 @@ namespace torsatra.Common.Util
             SOLDERALogger.SETUP.DebugFormat("Certificate validation passed? [{0}]", certVersion);
             if (certVersion)
             {
-                // validated by OS
-                return true;
+                // validated by OS, and issued for this server
+                return IsCertificateForHost(cert, ldapConnection.SessionOptions.HostName);
             }
             else
             {
@@ -762,9 +762,40 @@ namespace torsatra.Common.Util
                 }
             }
 
+            // A trusted certificate must also be issued for the server connected to.
+            certVersion = certVersion && IsCertificateForHost(cert, ldapConnection.SessionOptions.HostName);
             SOLDERALogger.SETUP.DebugFormat("Certificate validation passed? [{0}]", certVersion);
 
             return certVersion;
+        }
+
+        /// <summary>
+        /// Whether the certificate names the host (a "host:port" loses its port): one of its
+        /// subject alternative DNS names or IP addresses, or its common name when it has none, is
+        /// the host or, as "*.domain", the domain of the host's first label.
+        /// </summary>
+        internal static bool IsCertificateForHost(X509Certificate2 cert, string hostName)
+        {
+            string host = (hostName ?? "").Trim();
+            if (host.Count(c => c == ':') == 1)
+            {
+                host = host.Substring(0, host.IndexOf(':'));
+            }
+            List<string> names = new List<string>();
+            foreach (X509Extension extension in cert.Extensions)
+            {
+                if (extension.Oid.Value == "2.5.29.17")
+                {
+                    names.AddRange(Regex.Matches(extension.Format(false), @"(?:DNS Name|IP Address)=([^,\s]+)").Cast<Match>().Select(m => m.Groups[1].Value));
+                }
+            }
+            if (names.Count == 0)
+            {
+                names.Add(cert.GetNameInfo(X509NameType.SimpleName, false));
+            }
+            int dot = host.IndexOf('.');
+            return names.Exists(name => string.Equals(name, host, StringComparison.OrdinalIgnoreCase)
+                || (name.StartsWith("*.") && dot > 0 && string.Equals(name.Substring(1), host.Substring(dot), StringComparison.OrdinalIgnoreCase)));
         }
 
         #endregion

@@ -1037,7 +1037,7 @@ namespace torsatra.Common.Util
             {
                 if (str.Contains(c))
                 {
-                    str = str.Replace(c, string.Format(@"\{0}", c));
+                    str = str.Replace(c, string.Format(@"\{0:x2}", (int)c[0]));
                 }
             }
             str = str.Replace("*", @"\2a").Replace("\0", @"\00");
@@ -1629,7 +1629,8 @@ namespace torsatra.Common.Util
 
         public static bool ServerCallBack(System.DirectoryServices.Protocols.LdapConnection connection, System.Security.Cryptography.X509Certificates.X509Certificate certificate)
         {
-            return new X509Certificate2(certificate).Verify();
+            X509Certificate2 cert = new X509Certificate2(certificate);
+            return cert.Verify() && LDAPADUtil.IsCertificateForHost(cert, connection.SessionOptions.HostName);
         }
 
         public static string GetUserDn(string baseDN, System.DirectoryServices.Protocols.LdapConnection con, string username)

@@ -3,17 +3,18 @@ using System;
 namespace torsatra.Common.Util
 {
     /// <summary>
-    /// Every field is 32-bit, so values above 4,294,967,295 cannot be held.
+    /// The MEMORYSTATUSEX structure that GlobalMemoryStatusEx fills: sizes in bytes, 64-bit.
     /// </summary>
     public struct MEMORY_INFO
     {
       public UInt32 dwLength;
       public UInt32 dwMemoryLoad;
-      public UInt32 dwTotalPhys;
-      public UInt32 dwAvailPhys;
-      public UInt32 dwTotalPageFile;
-      public UInt32 dwAvailPageFile;
-      public UInt32 dwTotalVirtual;
-      public UInt32 dwAvailVirtual;
+      public UInt64 dwTotalPhys;
+      public UInt64 dwAvailPhys;
+      public UInt64 dwTotalPageFile;
+      public UInt64 dwAvailPageFile;
+      public UInt64 dwTotalVirtual;
+      public UInt64 dwAvailVirtual;
+      public UInt64 dwAvailExtendedVirtual;
     }
 }

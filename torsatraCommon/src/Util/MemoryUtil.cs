@@ -7,7 +7,7 @@ namespace torsatra.Common.Util
 {
     public class MemoryUtil
     {
-        [DllImport("kernel32.dll", EntryPoint = "GlobalMemoryStatus", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "GlobalMemoryStatusEx", CharSet = CharSet.Auto)]
         public static extern void GlobalMemoryStatus(ref MEMORY_INFO meminfo);
 
         /// <summary>
@@ -218,6 +218,8 @@ namespace torsatra.Common.Util
             MEMORY_INFO myMem;
 
             myMem = new MEMORY_INFO();
+            // GlobalMemoryStatusEx reads dwLength as the size of the structure it fills.
+            myMem.dwLength = (UInt32)Marshal.SizeOf(typeof(MEMORY_INFO));
             GlobalMemoryStatus(ref myMem);
 
             return myMem;

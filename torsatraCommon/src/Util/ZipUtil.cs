@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using torsatra.Common.I18N;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
@@ -290,9 +291,8 @@ namespace torsatra.Common.Util
 
             ZipFile zf = new ZipFile(zippedStream);
             zf.IsStreamOwner = false;
-            // This check compares the whole entry name, so only entries stored at the archive root
-            // under this name pass. Entries inside folders throw here.
-            if (zf.FindEntry(fileName, true) < 0)
+            // Matched by file name, as the loop below matches, so entries inside folders pass.
+            if (!zf.Cast<ZipEntry>().Any(e => string.Equals(Path.GetFileName(e.Name), fileName, StringComparison.CurrentCultureIgnoreCase)))
             {
                 throw new InvalidOperationException(string.Format(Resource.ZipUtil_DeleteZipStreamEntry_No_entry_found_in_the_zip____0__, fileName));
             }
