@@ -30,9 +30,10 @@ http {
   client_body_temp_path $WORKDIR/tmp-body; proxy_temp_path $WORKDIR/tmp-proxy;
   fastcgi_temp_path $WORKDIR/tmp-fcgi; uwsgi_temp_path $WORKDIR/tmp-uwsgi; scgi_temp_path $WORKDIR/tmp-scgi;
   client_max_body_size 100m;
-  # The same socket twice: Mono's FastCGI server now and then ends a request (an aborted thread) before
-  # sending its headers; nginx then sends the request again instead of answering 502.
-  upstream mono { server unix:$SOCK max_fails=0; server unix:$SOCK max_fails=0; }
+  # The same socket four times: Mono's FastCGI server now and then ends a request (an aborted thread)
+  # before sending its headers, at times twice running; nginx then sends the request again instead of
+  # answering 502.
+  upstream mono { server unix:$SOCK max_fails=0; server unix:$SOCK max_fails=0; server unix:$SOCK max_fails=0; server unix:$SOCK max_fails=0; }
   server {
     listen 127.0.0.1:$PORT;
     root $WEBROOT;
