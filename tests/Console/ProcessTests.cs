@@ -155,11 +155,7 @@ namespace SOLDERA.Tests.Console
             {
                 var form = new MultipartFormDataContent();
                 form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SOLDERAWebNConsole/src/App_Data/Config/otherdb.extractor.config"))), "file", "mine.extractor.config");
-                string uploaded;
-                using (var client = new HttpClient(new HttpClientHandler { CookieContainer = site.Cookies }))
-                {
-                    uploaded = (string)JObject.Parse(Site.Text(client.PostAsync(Site.Url + "ashx/UploadFile.ashx", form).Result))["filepath"];
-                }
+                string uploaded = (string)JObject.Parse(SettingsTests.Upload(site, "ashx/UploadFile.ashx", form))["filepath"];
                 Assert.Equal("SUCC", Call(site, "CommonService", "SaveExtractorConfig", "jobId", "0", "filePath", uploaded));
                 Assert.False(File.Exists(uploaded.Replace('\\', '/')));
 

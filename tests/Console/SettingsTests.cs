@@ -27,7 +27,7 @@ namespace SOLDERA.Tests.Console
         }
 
         /// <summary>POSTs multipart content (a file upload) with the site's cookies; the answer's text.</summary>
-        private static string Upload(Site site, string path, MultipartFormDataContent content)
+        internal static string Upload(Site site, string path, MultipartFormDataContent content)
         {
             using (var client = new HttpClient(new HttpClientHandler { CookieContainer = site.Cookies }))
             {
